@@ -552,8 +552,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
 							// Only MiniTOC1 to MiniTOC9 are set up, so a gap of more than 9 names
 							// an undefined format.
 							string pgfTagString = String.Format("MiniTOC{0}", (depth - mMiniTocStartDepth));
-							MifNode pgfTag = mMiniTocProxyChapter.CreateNode("PgfTag", pgfTagString, MifKit.ValueType.String);
-							para.PrependChild(pgfTag);
+							MifNode pgfTagNode = mMiniTocProxyChapter.CreateNode("PgfTag", pgfTagString, MifKit.ValueType.String);
+							para.PrependChild(pgfTagNode);
 							// Each entry is inserted directly after the previous one, starting
 							// right after the placeholder, so the entries keep the order of the
 							// headings. The placeholder is removed only after this method returns,

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.CoreKit
+{
+    public class LogEntry
+    {
+        public LogEntry() { }
+        public LogEntry(string subsystem, string message, int errorID) { }
+        public int ErrorID { get; set; }
+        public string Subsystem { get; set; }
+        public string Message { get; set; }
+        public string LongMessage { get; set; }
+        public string File { get; set; }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.CoreKit
+{
+    public class StringList : List<string>
+    {
+        public StringList() { }
+        public StringList(IEnumerable<string> items) { }
+        public StringList(char separator, bool flag) { }
+        public StringList(string text, char separator, bool flag) { }
+        public void AddUnique(string item) { throw new NotImplementedException(); }
+        public override string ToString() { throw new NotImplementedException(); }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.CssKit
+{
+    public enum CssDisplayType
+    {
+        MDocHeaderProxy,
+        MDocFooterProxy,
+        ListItem,
+        CellVertical,
+        LayoutCell,
+        Topic,
+        Image,
+        Video,
+        Proxy,
+        MiscFrame,
+        MiscMaker,
+        Index,
+        Concept,
+        NamedDestination,
+        ConceptLink,
+        KeywordLink,
+        RelatedTopicsLink,
+        ShortcutsLink,
+        Snippet,
+        PopupLink,
+        XRef,
+        FootnoteLink,
+        Variable,
+        InvisibleBox
+    }
+}

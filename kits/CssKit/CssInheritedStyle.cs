@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.CssKit
+{
+    public class CssInheritedStyle : IInheritedStyle
+    {
+        public CssInheritedStyle(CssComputedStyle style) { }
+        public CssComputedStyle Style { get; }
+        public CssTextAlign TextAlign { get; }
+        public float FontSizePoints { get; }
+        public float WidthPixels { get; }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.CssKit
+{
+    public enum CssListStyleType
+    {
+        Inherit,
+        None,
+        Disc,
+        Circle,
+        Square,
+        Decimal,
+        DecimalLeadingZero,
+        UpperAlpha,
+        UpperLatin,
+        LowerAlpha,
+        LowerLatin,
+        UpperRomanNumeral,
+        LowerRomanNumeral,
+        UpperRoman,
+        LowerRoman
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.XmlKit
+{
+    public class XmlNodeCreator
+    {
+        public XmlNodeCreator(string elementName) { }
+        public static string ToXmlText(string text) { throw new NotImplementedException(); }
+        public void SetAttribute(string name, string value) { throw new NotImplementedException(); }
+        public XmlNode Node { get; }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Xml;
+using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
+using TELTATRO.MifKit;
+using TELTATRO.CssKit;
+using TELTATRO.XmlTextApi;
+using TELTATRO.XmlTextKit;
+using TELTATRO.XmlFormatKit;
+using TELTATRO.XmlConditionsKit;
+using TELTATRO.XmlPageKit;
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultCompilerKit;
+using ValueType = TELTATRO.MifKit.ValueType;
+
+namespace TELTATRO.XmlTextKit
+{
+    public class BoxStyle : IInheritedStyle
+    {
+        public CssComputedStyle Style { get; }
+        public CssTextAlign TextAlign { get; }
+        public float FontSizePoints { get; }
+        public float WidthPixels { get; }
+        public CssListStyleType ListStyleType { get; }
+        public Color BackgroundColor { get; }
+        public Color Color { get; }
+        public BoxBorder Border { get; }
+        public Margin Margin { get; }
+        public CssTextTransform TextTransform { get; }
+        public Value UserWidth { get; }
+        public Value UserHeight { get; }
+        public string AutoNumberFormat { get; }
+    }
+}
