@@ -1,27 +1,27 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultCompilerKit
 {
+    /// <summary>
+    /// What the build knows of one source file: whether it is excluded and the file it is output as.
+    /// </summary>
     public class FilePath
     {
+        public FilePath(IUrl url, bool isExcluded)
+        {
+            Url = url;
+            IsExcluded = isExcluded;
+        }
+
+        public IUrl Url { get; }
+
+        /// <summary>The file written for this one (e.g. a resized image), or null.</summary>
         public FilePath OutputFile { get; set; }
+
+        /// <summary>The file that links to this one point at, or null.</summary>
         public FilePath OutputLink { get; set; }
+
+        /// <summary>True when the target's excluded conditions leave the file out of the build.</summary>
         public bool IsExcluded { get; }
     }
 }

@@ -1,26 +1,14 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CatapultCompilerKit
 {
+    /// <summary>
+    /// Strings shared by the printed-output compilers.
+    /// </summary>
     public static class SharedStrings
     {
-        public static readonly string ExternalImageSkipped;
-        public static readonly string Compiler;
+        /// <summary>Warning for a remote image that could not be fetched ({0} = its path).</summary>
+        public static readonly string ExternalImageSkipped = "External image {0} could not be retrieved. It will be skipped in the output.";
+
+        /// <summary>Subsystem name of compiler warnings.</summary>
+        public static readonly string Compiler = "Compiler";
     }
 }

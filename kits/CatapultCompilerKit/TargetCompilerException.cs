@@ -1,26 +1,30 @@
 using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultCompilerKit
 {
+    /// <summary>
+    /// A failure that stops a target build; carries the log entry that describes it.
+    /// </summary>
     public class TargetCompilerException : Exception
     {
-        public TargetCompilerException(LogEntry entry) { }
-        public TargetCompilerException(string message, int errorID) { }
+        public TargetCompilerException(LogEntry entry)
+            : base(entry.LongMessage ?? entry.Message)
+        {
+            Entry = entry;
+        }
+
+        public TargetCompilerException(string message, int errorID)
+            : this(new LogEntry() { Message = message, ErrorID = errorID })
+        {
+        }
+
+        /// <summary>The entry describing the failure.</summary>
+        public LogEntry Entry { get; }
+
+        public int ErrorID
+        {
+            get { return Entry.ErrorID; }
+        }
     }
 }

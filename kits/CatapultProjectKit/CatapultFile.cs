@@ -1,26 +1,33 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultProjectKit
 {
+    /// <summary>
+    /// A project file held as an XML DOM: where it lives, its document and its project.
+    /// </summary>
     public class CatapultFile
     {
+        protected CatapultFile(CatapultProject project, IUrl sourceUrl, XmlDocument document)
+        {
+            Project = project;
+            SourceUrl = sourceUrl;
+            Document = document;
+        }
+
+        /// <summary>URL of the file (null for an in-memory file); Save writes here.</summary>
         public IUrl SourceUrl { get; set; }
-        public XmlNode XmlRoot { get; }
+
+        /// <summary>The file's DOM.</summary>
+        public XmlDocument Document { get; }
+
+        /// <summary>Root element of the DOM.</summary>
+        public XmlNode XmlRoot
+        {
+            get { return Document.DocumentElement; }
+        }
+
+        /// <summary>The project the file belongs to.</summary>
+        public CatapultProject Project { get; }
     }
 }

@@ -1,27 +1,31 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultProjectKit
 {
+    /// <summary>
+    /// A TOC (.fltoc): a CatapultToc root holding nested TocEntry elements.
+    /// </summary>
     public class CatapultTocFile : CatapultFile
     {
-        public static CatapultTocFile CreateTemporary(CatapultProject project) { throw new NotImplementedException(); }
-        public static string GetBreakType(XmlNode tocEntry) { throw new NotImplementedException(); }
-        public XmlDocument Document { get; }
+        internal CatapultTocFile(CatapultProject project, IUrl sourceUrl, XmlDocument document)
+            : base(project, sourceUrl, document)
+        {
+        }
+
+        /// <summary>An empty in-memory TOC (no SourceUrl).</summary>
+        public static CatapultTocFile CreateTemporary(CatapultProject project)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<CatapultToc/>");
+            return new CatapultTocFile(project, null, document);
+        }
+
+        /// <summary>The entry's BreakType ("chapter", "pageLayout" ...), "none" when unset.</summary>
+        public static string GetBreakType(XmlNode tocEntry)
+        {
+            string breakType = CatapultProject.GetAttribute(tocEntry, "BreakType");
+            return string.IsNullOrEmpty(breakType) ? "none" : breakType;
+        }
     }
 }

@@ -1,24 +1,17 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultProjectKit
 {
+    /// <summary>A term of the index and its subterms.</summary>
     public class IndexEntry
     {
+        internal IndexEntry(string term)
+        {
+            Term = term;
+        }
+
+        public string Term { get; }
+
+        internal Dictionary<string, IndexEntry> Children { get; } = new Dictionary<string, IndexEntry>();
     }
 }

@@ -1,27 +1,28 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultProjectKit
 {
+    /// <summary>
+    /// A user variable's definition. OutputFile and VariableNode are the context of its use;
+    /// the plain text values of project variables need none of it.
+    /// </summary>
     public class VariableDefinition
     {
+        private readonly string mValue;
+
+        public VariableDefinition(string value)
+        {
+            mValue = value;
+        }
+
         public IUrl OutputFile { get; set; }
         public XmlNode VariableNode { get; set; }
-        public string FormattedValue { get; }
+
+        /// <summary>The variable's text.</summary>
+        public string FormattedValue
+        {
+            get { return mValue; }
+        }
     }
 }

@@ -1,27 +1,31 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CatapultProjectKit
 {
+    /// <summary>
+    /// An index keyword element (&lt;TorbeTra:keyword term="Animals:Dogs;Cats"/&gt;): ';' separates
+    /// terms, ':' separates the levels of a term.
+    /// </summary>
     public class XmlIndexKeywordWrapper
     {
-        public XmlIndexKeywordWrapper(XmlNode node) { }
-        public StringList Terms { get; }
-        public StringList GetLevels(string term) { throw new NotImplementedException(); }
+        private readonly XmlNode mNode;
+
+        public XmlIndexKeywordWrapper(XmlNode node)
+        {
+            mNode = node;
+        }
+
+        /// <summary>The terms of the element's term attribute.</summary>
+        public StringList Terms
+        {
+            get { return CatapultProject.Split(CatapultProject.GetAttribute(mNode, "term"), ';'); }
+        }
+
+        /// <summary>The level path of a term.</summary>
+        public StringList GetLevels(string term)
+        {
+            return CatapultProject.Split(term, ':');
+        }
     }
 }

@@ -1,27 +1,34 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CommonInterfacesKit.Brain.Graphics
 {
+    /// <summary>
+    /// An image loaded from a file.
+    /// </summary>
     public class CustomImage : IDisposable
     {
-        public CustomImage(IUrl url, bool flag) { }
-        public Size Size { get; }
-        public void Dispose() { throw new NotImplementedException(); }
+        private readonly Image mImage;
+
+        /// <summary>
+        /// Loads the image; throws when the file is missing or not an image. The flag is not used.
+        /// </summary>
+        public CustomImage(IUrl url, bool flag)
+        {
+            mImage = Image.FromFile(url.ToFileSystemPath());
+        }
+
+        /// <summary>Size of the image in pixels.</summary>
+        public Size Size
+        {
+            get { return mImage.Size; }
+        }
+
+        /// <summary>Releases the image.</summary>
+        public void Dispose()
+        {
+            mImage.Dispose();
+        }
     }
 }

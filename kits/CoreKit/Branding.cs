@@ -1,25 +1,17 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CoreKit
 {
+    /// <summary>Product branding of messages.</summary>
     public static class Branding
     {
-        public static string GetBrandedString(string s) { throw new NotImplementedException(); }
+        /// <summary>Placeholder for the product name in messages.</summary>
+        private const string ProductNamePlaceholder = "%ProductName%";
+
+        private const string ProductName = "Catapult";
+
+        /// <summary>The message with the product-name placeholder replaced.</summary>
+        public static string GetBrandedString(string s)
+        {
+            return s == null ? null : s.Replace(ProductNamePlaceholder, ProductName);
+        }
     }
 }

@@ -1,26 +1,52 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CoreKit
 {
+    /// <summary>The run of one build: its log lines, warnings and cancellation.</summary>
     public class ExecContext
     {
-        public void LogWarning(LogEntry entry) { throw new NotImplementedException(); }
-        public void ThrowOnAborted() { throw new NotImplementedException(); }
+        private volatile bool mAborted;
+
+        public ExecContext() { }
+
+        public List<string> Lines { get; } = new List<string>();
+        public List<LogEntry> Warnings { get; } = new List<LogEntry>();
+
+        public bool IsAborted
+        {
+            get { return mAborted; }
+        }
+
+        public void LogLine(string line)
+        {
+            lock (Lines)
+            {
+                Lines.Add(line);
+            }
+        }
+
+        public void LogWarning(LogEntry entry)
+        {
+            lock (Warnings)
+            {
+                Warnings.Add(entry);
+            }
+        }
+
+        /// <summary>Asks the build to stop at its next ThrowOnAborted.</summary>
+        public void Abort()
+        {
+            mAborted = true;
+        }
+
+        /// <summary>Throws OperationCanceledException when the build was aborted.</summary>
+        public void ThrowOnAborted()
+        {
+            if (mAborted)
+            {
+                throw new OperationCanceledException();
+            }
+        }
     }
 }

@@ -1,25 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CoreKit
 {
+    /// <summary>Lists of file extensions (';'-separated, for IUrl.HasExtensionIn).</summary>
     public static class FileExtensions
     {
-        public static readonly string NonNativeVector;
+        /// <summary>Vector formats that are copied as they are: GDI+ cannot measure or resize them.</summary>
+        public static readonly string NonNativeVector = "emf;wmf;eps;ps;svg;pdf";
     }
 }

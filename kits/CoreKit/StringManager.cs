@@ -1,27 +1,24 @@
 using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CoreKit
 {
+    /// <summary>Localized strings. No translation tables ship, so every lookup gives the caller's text.</summary>
     public class StringManager
     {
-        public static string Get(Type key, int id, string s) { throw new NotImplementedException(); }
-        public static string Get(StringList langs, Type key, int id, string s) { throw new NotImplementedException(); }
-        public static string GetSL(Type key, int id, string s) { throw new NotImplementedException(); }
+        public static string Get(Type key, int id, string s)
+        {
+            return s;
+        }
+
+        public static string Get(StringList langs, Type key, int id, string s)
+        {
+            return s;
+        }
+
+        /// <summary>The text in the source language.</summary>
+        public static string GetSL(Type key, int id, string s)
+        {
+            return s;
+        }
     }
 }

@@ -1,26 +1,33 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
+using System.Globalization;
 
 namespace TELTATRO.CoreKit
 {
+    /// <summary>Compares strings by the sort rules of a language (the invariant culture when the language is unknown).</summary>
     public class StringSorter
     {
-        public StringSorter(string language, System.Globalization.CompareOptions options) { }
-        public int Compare(string x, string y) { throw new NotImplementedException(); }
+        private readonly CompareInfo mCompareInfo;
+        private readonly CompareOptions mOptions;
+
+        public StringSorter(string language, CompareOptions options)
+        {
+            CultureInfo culture = CultureInfo.InvariantCulture;
+            try
+            {
+                if (!string.IsNullOrEmpty(language))
+                {
+                    culture = CultureInfo.GetCultureInfo(language);
+                }
+            }
+            catch (CultureNotFoundException)
+            {
+            }
+            mCompareInfo = culture.CompareInfo;
+            mOptions = options;
+        }
+
+        public int Compare(string x, string y)
+        {
+            return mCompareInfo.Compare(x, y, mOptions);
+        }
     }
 }

@@ -1,28 +1,29 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CoreKit
 {
+    /// <summary>A list of URLs compared by value.</summary>
     public class UrlList : List<Url>
     {
         public UrlList() { }
-        public UrlList(UrlList other) { }
-        public void AddUnique(Url url) { throw new NotImplementedException(); }
-        public void AppendUnique(UrlList other) { throw new NotImplementedException(); }
+
+        public UrlList(UrlList other) : base(other) { }
+
+        /// <summary>Adds the URL unless an equal one is in the list.</summary>
+        public void AddUnique(Url url)
+        {
+            if (!Contains(url))
+            {
+                Add(url);
+            }
+        }
+
+        public void AppendUnique(UrlList other)
+        {
+            foreach (Url url in other)
+            {
+                AddUnique(url);
+            }
+        }
     }
 }

@@ -1,28 +1,24 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>Display type: the CSS display value without an mc- prefix and hyphens; Proxy for an element with mc-proxy.</summary>
     public enum CssDisplayType
     {
+        Inline,
+        Block,
+        InlineBlock,
+        None,
+        ListItem,
+        Table,
+        TableRow,
+        TableCell,
+        TableCaption,
+        TableHeaderGroup,
+        TableFooterGroup,
+        TableRowGroup,
+        TableColumn,
+        TableColumnGroup,
         MDocHeaderProxy,
         MDocFooterProxy,
-        ListItem,
         CellVertical,
         LayoutCell,
         Topic,

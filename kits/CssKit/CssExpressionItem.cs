@@ -1,24 +1,32 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// A parsed property value. A single token is a <see cref="CssValueExpressionItem"/>; a value of
+    /// several tokens (lists, functions) is kept as text.
+    /// </summary>
     public class CssExpressionItem
     {
+        public CssExpressionItem(string text)
+        {
+            Text = text;
+        }
+
+        /// <summary>The value text as declared.</summary>
+        public string Text { get; }
+
+        /// <summary>The expression of a value text; null for null.</summary>
+        public static CssExpressionItem Parse(string text)
+        {
+            if (text == null)
+                return null;
+            if (CssHelpers.SplitValue(text).Count == 1 && text.IndexOfAny(new[] { ',', '(' }) < 0)
+                return new CssValueExpressionItem(new CssToken(CssHelpers.Unquote(text)));
+            return new CssExpressionItem(text);
+        }
+
+        public override string ToString()
+        {
+            return Text;
+        }
     }
 }

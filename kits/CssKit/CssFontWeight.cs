@@ -1,26 +1,21 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>font-weight (W100..W900 for numbers); Inherit when unset.</summary>
     public enum CssFontWeight
     {
+        Inherit,
         Normal,
-        Inherit
+        Bold,
+        Bolder,
+        Lighter,
+        W100,
+        W200,
+        W300,
+        W400,
+        W500,
+        W600,
+        W700,
+        W800,
+        W900
     }
 }

@@ -1,29 +1,30 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// The inherited view of a computed style.
+    /// </summary>
     public class CssInheritedStyle : IInheritedStyle
     {
-        public CssInheritedStyle(CssComputedStyle style) { }
+        public CssInheritedStyle(CssComputedStyle style)
+        {
+            Style = style;
+        }
+
         public CssComputedStyle Style { get; }
-        public CssTextAlign TextAlign { get; }
-        public float FontSizePoints { get; }
-        public float WidthPixels { get; }
+
+        public CssTextAlign TextAlign
+        {
+            get { return CssHelpers.ToEnum(Style.LookupString("text-align"), CssTextAlign.Start); }
+        }
+
+        public float FontSizePoints
+        {
+            get { return Style.FontSizePoints; }
+        }
+
+        public float WidthPixels
+        {
+            get { return Style.Parent != null ? Style.Parent.BoxWidthPixels : Value.DefaultWidthPixels; }
+        }
     }
 }

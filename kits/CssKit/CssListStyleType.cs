@@ -1,23 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>list-style-type; Inherit when unset. UpperRoman and UpperRomanNumeral (and the lower pair) are one value.</summary>
     public enum CssListStyleType
     {
         Inherit,
@@ -31,9 +14,9 @@ namespace TELTATRO.CssKit
         UpperLatin,
         LowerAlpha,
         LowerLatin,
-        UpperRomanNumeral,
-        LowerRomanNumeral,
         UpperRoman,
-        LowerRoman
+        UpperRomanNumeral = UpperRoman,
+        LowerRoman,
+        LowerRomanNumeral = LowerRoman
     }
 }

@@ -1,31 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// Whether a style computation skips the element's own <c>style</c> attribute. Yes/True skip it
+    /// (styles of synthetic elements), Paragraph skips it for shared paragraph formats (the local
+    /// overrides go into a local format); No/False/None/Neither apply it last.
+    /// </summary>
     public enum CssSkipLocalStyle
     {
-        Yes,
         No,
-        True,
-        False,
-        None,
-        Paragraph,
-        Neither
+        False = No,
+        None = No,
+        Neither = No,
+        Yes,
+        True = Yes,
+        Paragraph
     }
 }

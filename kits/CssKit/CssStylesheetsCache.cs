@@ -1,25 +1,50 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
+using System.IO;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// Loads stylesheets by URL once and resolves their @import rules (relative to the importing sheet).
+    /// </summary>
     public class CssStylesheetsCache
     {
+        readonly Dictionary<IUrl, CssStylesheet> mSheets = new Dictionary<IUrl, CssStylesheet>();
+
+        /// <summary>Execution context of the run; loading stops when it is aborted.</summary>
         public ExecContext ExecContext { get; set; }
+
+        /// <summary>The sheet of the URL with its imports, loaded on first use; null when it cannot be read
+        /// (missing file or resources: entry, or a web URL).</summary>
+        public CssStylesheet GetStylesheet(IUrl url)
+        {
+            CssStylesheet sheet;
+            if (mSheets.TryGetValue(url, out sheet))
+                return sheet;
+            if (ExecContext != null)
+                ExecContext.ThrowOnAborted();
+            string text = null;
+            try
+            {
+                using (StreamReader reader = new StreamReader(FileSystem.Shared.OpenRead(url)))
+                    text = reader.ReadToEnd();
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is NotSupportedException)
+            {
+            }
+            sheet = text == null ? null : CssStylesheet.Parse(text, url);
+            mSheets[url] = sheet;
+            if (sheet != null)
+            {
+                foreach (KeyValuePair<string, string> request in sheet.ImportRequests)
+                {
+                    CssStylesheet imported = GetStylesheet(new Url(url.ToFolder(), request.Key));
+                    if (imported != null)
+                        sheet.Imports.Add(new KeyValuePair<CssStylesheet, string>(imported, request.Value));
+                }
+            }
+            return sheet;
+        }
     }
 }

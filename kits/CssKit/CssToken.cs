@@ -1,25 +1,26 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// One token of a CSS value (a keyword, number or string).
+    /// </summary>
     public class CssToken
     {
-        public CssHyphenate ToHyphenate() { throw new NotImplementedException(); }
+        public CssToken(string text)
+        {
+            Text = text;
+        }
+
+        public string Text { get; }
+
+        /// <summary>The mc-hyphenate keyword: none, manual, anything else auto.</summary>
+        public CssHyphenate ToHyphenate()
+        {
+            return CssHelpers.ToEnum(Text, CssHyphenate.Auto);
+        }
+
+        public override string ToString()
+        {
+            return Text;
+        }
     }
 }

@@ -1,25 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// A vertical-align value (lengths count as Baseline).
+    /// </summary>
     public class CssVerticalAlign
     {
+        public CssVerticalAlign(CssVerticalAlignKeyword keyword)
+        {
+            Keyword = keyword;
+        }
+
         public CssVerticalAlignKeyword Keyword { get; }
     }
 }

@@ -1,28 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// A computed style with the values that depend on its ancestors resolved.
+    /// </summary>
     public interface IInheritedStyle
     {
         CssComputedStyle Style { get; }
+
         CssTextAlign TextAlign { get; }
+
+        /// <summary>The font size in points, resolved against the ancestors (12pt at the root).</summary>
         float FontSizePoints { get; }
+
+        /// <summary>The width of the containing box in pixels, which percentages refer to.</summary>
         float WidthPixels { get; }
     }
 }

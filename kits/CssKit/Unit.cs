@@ -1,33 +1,23 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.CssKit
 {
+    /// <summary>
+    /// Unit of a <see cref="Value"/>. Point, Pt, pt and PointAbsolute are one unit under four names.
+    /// </summary>
     public enum Unit
     {
-        Mm,
+        /// <summary>A plain number without unit.</summary>
+        none,
         Point,
-        Pt,
-        pt,
-        PointAbsolute,
+        Pt = Point,
+        pt = Point,
+        PointAbsolute = Point,
         Pixels,
         Inches,
-        none,
+        Mm,
+        Cm,
+        Pc,
+        Em,
+        Ex,
         percentage
     }
 }

@@ -1,25 +1,16 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.EchoFlareIntegrationKit
 {
+    /// <summary>
+    /// Audio links, which printed output cannot play.
+    /// </summary>
     public static class EchoCompilerClient
     {
-        public static bool HandlesLink(IUrl url) { throw new NotImplementedException(); }
+        /// <summary>True when the link names an audio file.</summary>
+        public static bool HandlesLink(IUrl url)
+        {
+            return url.HasExtensionIn("mp3;wav;wma;ogg;m4a;aac");
+        }
     }
 }

@@ -1,32 +1,21 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.MifKit
 {
+    /// <summary>
+    /// How the value of a <see cref="MifNode"/> is written. The string kinds are one kind under
+    /// several names: a `quoted' string whose special and non-ASCII characters are escaped on save.
+    /// </summary>
     public enum ValueType
     {
-        String,
-        STRING,
-        Symbol,
-        MifString,
-        IgnoreEscapeSequences,
-        PgfTag,
-        UnicodeString,
-        TvString
+        /// <summary>Written as it is, unquoted: keywords, numbers, measurements (&lt;PgfFIndent 18 pt&gt;).</summary>
+        STRING = 0,
+        /// <summary>A `quoted' string, escaped on save.</summary>
+        String = 1,
+        MifString = String,
+        PgfTag = String,
+        TvString = String,
+        Symbol = String,
+        UnicodeString = String,
+        /// <summary>A `quoted' string that already holds its MIF escapes (symbol-font codes); written as it is.</summary>
+        IgnoreEscapeSequences = 2
     }
 }

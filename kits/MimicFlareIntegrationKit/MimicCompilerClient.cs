@@ -1,25 +1,16 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.MimicFlareIntegrationKit
 {
+    /// <summary>
+    /// Movie links, which printed output cannot play.
+    /// </summary>
     public static class MimicCompilerClient
     {
-        public static bool HandlesLink(IUrl url) { throw new NotImplementedException(); }
+        /// <summary>True when the link names a movie file.</summary>
+        public static bool HandlesLink(IUrl url)
+        {
+            return url.HasExtensionIn("mov;mp4;avi;wmv;swf;mpg;mpeg;webm");
+        }
     }
 }

@@ -1,25 +1,47 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
+using System.Linq;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlConditionsKit
 {
+    /// <summary>
+    /// Removes the content that a target's excluded condition tags leave out.
+    /// </summary>
     public class XmlConditionApplyer
     {
-        public void ApplyConditions(XmlNode node) { throw new NotImplementedException(); }
+        private static readonly char[] sSeparators = { ',', ';' };
+        private readonly HashSet<string> mExcludedTags;
+
+        /// <summary>
+        /// Creates an applyer for the excluded tags ("Set.Tag"). The TorbeTra:conditions attributes of
+        /// the kept elements stay whether or not the tags are preserved, since the layout reads them.
+        /// </summary>
+        public XmlConditionApplyer(IEnumerable<string> excludedTags, bool preserveTags)
+        {
+            mExcludedTags = new HashSet<string>(excludedTags.Select(t => t.Trim()), StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Removes, in place, every element below the node whose TorbeTra:conditions names an
+        /// excluded tag. The node itself is kept: callers pass a detached clone or a document.
+        /// </summary>
+        public void ApplyConditions(XmlNode node)
+        {
+            List<XmlNode> children = node.ChildNodes.Cast<XmlNode>().ToList();
+            foreach (XmlNode child in children)
+            {
+                if (child is XmlElement && IsExcluded((XmlElement)child))
+                    node.RemoveChild(child);
+                else
+                    ApplyConditions(child);
+            }
+        }
+
+        private bool IsExcluded(XmlElement element)
+        {
+            string conditions = element.GetAttribute("TorbeTra:conditions");
+            return conditions.Split(sSeparators).Any(tag => mExcludedTags.Contains(tag.Trim()));
+        }
     }
 }

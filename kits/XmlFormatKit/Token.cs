@@ -1,26 +1,20 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlFormatKit
 {
+    /// <summary>
+    /// A token of a format string.
+    /// </summary>
     public class Token
     {
+        internal Token(TokenType tokenType, string text)
+        {
+            TokenType = tokenType;
+            Text = text;
+        }
+
+        /// <summary>Kind of the token.</summary>
         public TokenType TokenType { get; }
+
+        /// <summary>Text of the token; a command keeps its braces ("{page}").</summary>
         public string Text { get; }
     }
 }

@@ -1,28 +1,17 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlFormatKit
 {
+    /// <summary>
+    /// Kind of a format token.
+    /// </summary>
     public enum TokenType
     {
+        /// <summary>End of the format.</summary>
         End,
+        /// <summary>The ':' that ends a leading series prefix ("H:").</summary>
         CommandSeparator,
+        /// <summary>Literal text.</summary>
         Text,
+        /// <summary>A command in braces ("{page}"), braces included.</summary>
         Command
     }
 }

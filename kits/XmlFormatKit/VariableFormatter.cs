@@ -1,25 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlFormatKit
 {
+    /// <summary>
+    /// Helpers for variable names.
+    /// </summary>
     public static class VariableFormatter
     {
-        public static void SplitLongVariable(string longName, out string set, out string name) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Splits "Set.Name" at the first '.'; a name without a set gives an empty set.
+        /// </summary>
+        public static void SplitLongVariable(string longName, out string set, out string name)
+        {
+            int dot = longName.IndexOf('.');
+            set = dot < 0 ? "" : longName.Substring(0, dot);
+            name = longName.Substring(dot + 1);
+        }
     }
 }

@@ -1,25 +1,20 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlKit
 {
+    /// <summary>XmlDocument helpers.</summary>
     public static class XmlDocumentWrapper
     {
-        public static XmlNode CreateElement(XmlDocument doc, string name) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Creates an element of the document. A prefix ("TorbeTra:x") takes the namespace the
+        /// document element binds it to (TorbeTraConst.NamespaceUri for TorbeTra when unbound); a
+        /// plain name takes the document's default namespace.
+        /// </summary>
+        public static XmlNode CreateElement(XmlDocument doc, string name)
+        {
+            int colon = name.IndexOf(':');
+            string prefix = colon < 0 ? "" : name.Substring(0, colon);
+            return doc.CreateElement(name, XmlNodeWrapper.LookupNamespace(doc.DocumentElement, prefix));
+        }
     }
 }

@@ -1,26 +1,23 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
+using System.Globalization;
 
 namespace TELTATRO.XmlKit
 {
+    /// <summary>Names of languages.</summary>
     public class XmlLanguageManager
     {
-        public static XmlLanguageManager Shared { get; }
-        public string GetFullName(string language) { throw new NotImplementedException(); }
+        public static XmlLanguageManager Shared { get; } = new XmlLanguageManager();
+
+        /// <summary>The English name of a culture code ("en-us" gives "English (United States)"); the code when unknown.</summary>
+        public string GetFullName(string language)
+        {
+            try
+            {
+                return CultureInfo.GetCultureInfo(language).EnglishName;
+            }
+            catch (System.ArgumentException)
+            {
+                return language;
+            }
+        }
     }
 }

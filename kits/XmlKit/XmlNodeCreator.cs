@@ -1,28 +1,28 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlKit
 {
+    /// <summary>Creates a detached element (in a scratch document that binds the TorbeTra prefix), e.g. for style look-ups.</summary>
     public class XmlNodeCreator
     {
-        public XmlNodeCreator(string elementName) { }
-        public static string ToXmlText(string text) { throw new NotImplementedException(); }
-        public void SetAttribute(string name, string value) { throw new NotImplementedException(); }
+        public XmlNodeCreator(string elementName)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<html xmlns:TorbeTra=\"" + TorbeTraConst.NamespaceUri + "\"/>");
+            Node = XmlDocumentWrapper.CreateElement(doc, elementName);
+        }
+
+        /// <summary>The text escaped for XML.</summary>
+        public static string ToXmlText(string text)
+        {
+            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+        }
+
+        public void SetAttribute(string name, string value)
+        {
+            XmlNodeWrapper.SetAttribute(Node, name, value);
+        }
+
         public XmlNode Node { get; }
     }
 }

@@ -1,25 +1,31 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlKit
 {
+    /// <summary>The position of an element in its document, e.g. "/html[1]/body[1]/p[3]".</summary>
     public class XmlNodePath
     {
-        public XmlNodePath(XmlNode node) { }
+        private readonly string mPath = "";
+
+        public XmlNodePath(XmlNode node)
+        {
+            for (XmlNode n = node; n is XmlElement; n = n.ParentNode)
+            {
+                int index = 1;
+                for (XmlNode s = n.PreviousSibling; s != null; s = s.PreviousSibling)
+                {
+                    if (s is XmlElement && s.Name == n.Name)
+                    {
+                        index++;
+                    }
+                }
+                mPath = "/" + n.Name + "[" + index + "]" + mPath;
+            }
+        }
+
+        public override string ToString()
+        {
+            return mPath;
+        }
     }
 }

@@ -1,31 +1,55 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlPageKit
 {
+    /// <summary>
+    /// A page layout (.flpgl): &lt;CatapultPageLayout&gt; holding &lt;Page Name Type Width Height&gt;
+    /// elements, each with &lt;Frame Name Flow Left Top Width Height&gt; elements whose content is
+    /// XHTML.
+    /// </summary>
     public class XmlPageDocument : IDisposable
     {
-        public XmlPageDocument() { }
-        public void Load(IUrl url) { throw new NotImplementedException(); }
-        public IUrl SourceUrl { get; }
+        public XmlPageDocument()
+        {
+            Pages = new List<PageXmlPageObject>();
+        }
+
+        public IUrl SourceUrl { get; private set; }
+
         public List<PageXmlPageObject> Pages { get; }
-        public string FindPageType(string pageType) { throw new NotImplementedException(); }
-        public PageXmlPageObject FindPage(string pageRef) { throw new NotImplementedException(); }
-        public void Dispose() { throw new NotImplementedException(); }
+
+        /// <summary>Reads the pages of the layout file.</summary>
+        public void Load(IUrl url)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(url.ToFileSystemPath());
+            SourceUrl = url;
+            Pages.Clear();
+            foreach (XmlElement page in doc.DocumentElement.GetElementsByTagName("Page"))
+            {
+                Pages.Add(new PageXmlPageObject(this, page, "Page" + (Pages.Count + 1)));
+            }
+        }
+
+        /// <summary>The reference (name) of the first page of the type, or null.</summary>
+        public string FindPageType(string pageType)
+        {
+            PageXmlPageObject page = Pages.Find(p => String.Equals(p.Type, pageType, StringComparison.OrdinalIgnoreCase));
+            return page?.Name;
+        }
+
+        /// <summary>The page with the reference (name), or null.</summary>
+        public PageXmlPageObject FindPage(string pageRef)
+        {
+            return Pages.Find(p => p.Name == pageRef);
+        }
+
+        public void Dispose()
+        {
+            Pages.Clear();
+        }
     }
 }

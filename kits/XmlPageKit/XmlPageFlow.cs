@@ -1,25 +1,20 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlPageKit
 {
+    /// <summary>
+    /// A named flow of a page and the frames it runs through.
+    /// </summary>
     public class XmlPageFlow
     {
+        public XmlPageFlow(string name)
+        {
+            Name = name;
+            Frames = new List<FrameXmlPageObject>();
+        }
+
+        public string Name { get; }
+
         public List<FrameXmlPageObject> Frames { get; }
     }
 }

@@ -1,25 +1,13 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextApi
 {
+    /// <summary>
+    /// The public view of a layout box: the XML it was made from.
+    /// </summary>
     public interface ITextApiBox
     {
+        /// <summary>The element of the box (for a text box, the element that holds the text).</summary>
         XmlNode SourceElement { get; }
     }
 }

@@ -1,25 +1,19 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// Stands in the flow where an absolutely positioned element is; the element's own box
+    /// (APBox, out of the flow) has the anchor's parent as its ParentBox.
+    /// </summary>
     public class AbsolutePositionAnchorBox : InvisibleBox
     {
-        public IBox APBox { get; }
+        internal AbsolutePositionAnchorBox(BoxLayout layout, XmlNode element, CssComputedStyle style)
+            : base(layout, element, style, CssDisplayType.InvisibleBox)
+        {
+        }
+
+        public IBox APBox { get; internal set; }
     }
 }

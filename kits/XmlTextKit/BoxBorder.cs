@@ -1,25 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The border edges of a box.
+    /// </summary>
     public class BoxBorder
     {
+        internal BoxBorder(BoxStyle style)
+        {
+            Left = new BorderEdge(style, "left");
+            Right = new BorderEdge(style, "right");
+            Top = new BorderEdge(style, "top");
+            Bottom = new BorderEdge(style, "bottom");
+        }
+
         public BorderEdge Left { get; }
         public BorderEdge Right { get; }
         public BorderEdge Top { get; }

@@ -1,26 +1,22 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The document a layout is built from.
+    /// </summary>
     public class BoxDocument
     {
+        internal BoxDocument(XmlDocument document)
+        {
+            XmlDocument = document;
+            SourceUrl = string.IsNullOrEmpty(document.BaseURI) ? null : new Url(document.BaseURI);
+        }
+
+        /// <summary>The URL the document was loaded from (its BaseURI); null when it has none.</summary>
         public IUrl SourceUrl { get; }
+
         public XmlDocument XmlDocument { get; }
     }
 }

@@ -1,26 +1,14 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// Element names used for generated content of a layout.
+    /// </summary>
     public class BoxEditorBehavior
     {
-        public string relationshipsHeadingTag;
-        public string relationshipsItemTag;
+        /// <summary>Element whose style formats the headings of a relationships proxy.</summary>
+        public string relationshipsHeadingTag = "p";
+
+        /// <summary>Element whose style formats the items of a relationships proxy.</summary>
+        public string relationshipsItemTag = "p";
     }
 }

@@ -1,26 +1,14 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// Settings of a layout.
+    /// </summary>
     public class BoxLayoutSettings
     {
+        /// <summary>The medium whose @media rules apply ("print"); null applies only rules outside @media.</summary>
         public string Medium { get; set; }
+
+        /// <summary>Asks for a quick layout; the layout is always built in full (proxy boxes need it).</summary>
         public bool DoQuickCompilerLayout { get; set; }
     }
 }

@@ -1,24 +1,22 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// A box that is not shown in the flow: content with display none (UsedDisplayType
+    /// InvisibleBox) or a popup or drop-down body (UsedDisplayType Topic). It has no child boxes.
+    /// </summary>
     public class InvisibleBox : Box
     {
+        internal InvisibleBox(BoxLayout layout, XmlNode element, CssComputedStyle style, CssDisplayType displayType)
+            : base(layout, element, style, displayType)
+        {
+        }
+
+        public override bool IsVisible
+        {
+            get { return false; }
+        }
     }
 }

@@ -1,25 +1,16 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
-
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// Script class of a character: None for non-Asian text.
+    /// </summary>
     public enum LanguageSet
     {
-        None
+        None,
+        /// <summary>Han ideographs, CJK symbols and punctuation, bopomofo, full-width forms.</summary>
+        Cjk,
+        /// <summary>Hiragana and katakana (half-width too).</summary>
+        Kana,
+        /// <summary>Hangul syllables and jamo.</summary>
+        Hangul
     }
 }

@@ -1,25 +1,31 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
+using System.IO;
+using System.Net;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// Access to resources that live outside the project (web images).
+    /// </summary>
     public class SharedResourcesManager
     {
-        public Image GetImage(IUrl url) { throw new NotImplementedException(); }
+        /// <summary>Downloads an http(s) image; null when it cannot be fetched or is no image.</summary>
+        public Image GetImage(IUrl url)
+        {
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    // The stream must stay open for the life of the image.
+                    return Image.FromStream(new MemoryStream(client.DownloadData(url.ToString())));
+                }
+            }
+            catch (Exception e) when (e is WebException || e is ArgumentException || e is NotSupportedException || e is InvalidOperationException)
+            {
+                return null;
+            }
+        }
     }
 }

@@ -1,24 +1,16 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// An inline box (spans, links, cross-references, variables, images, markers).
+    /// </summary>
     public class SpanBox : Box
     {
+        internal SpanBox(BoxLayout layout, XmlNode element, CssComputedStyle style, CssDisplayType displayType)
+            : base(layout, element, style, displayType)
+        {
+        }
     }
 }

@@ -1,24 +1,17 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The box of a text node; its SourceNode holds the text with its white space collapsed (kept
+    /// as it is under white-space pre, pre-wrap and pre-line). The style is the parent element's.
+    /// </summary>
     public class StringSimpleBox : BaseBox
     {
+        internal StringSimpleBox(BoxLayout layout, XmlNode text, CssComputedStyle style)
+            : base(layout, text, style, CssDisplayType.Inline)
+        {
+        }
     }
 }

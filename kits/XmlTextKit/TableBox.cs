@@ -1,29 +1,51 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The table box of a table element: its columns and its rows (head rows first, foot rows
+    /// last); the row boxes are its child boxes.
+    /// </summary>
     public class TableBox : Box
     {
-        public TableColumn[] Columns { get; }
+        readonly Dictionary<long, TableCellBlockBox> mCellOrigins = new Dictionary<long, TableCellBlockBox>();
+
+        internal TableBox(BoxLayout layout, XmlNode element, CssComputedStyle style)
+            : base(layout, element, style, CssDisplayType.Table)
+        {
+            Rows = new List<TableRowBox>();
+        }
+
+        public TableColumn[] Columns { get; internal set; }
+
         public List<TableRowBox> Rows { get; }
-        public int HeadRowCount { get; }
-        public int FootRowCount { get; }
-        public TableCellBlockBox FindCellAt(int row, int column) { throw new NotImplementedException(); }
+
+        /// <summary>Rows of the (first) thead.</summary>
+        public int HeadRowCount { get; internal set; }
+
+        /// <summary>Rows of the (first) tfoot.</summary>
+        public int FootRowCount { get; internal set; }
+
+        /// <summary>
+        /// The cell that starts at the row and column, or null where no cell starts (also where
+        /// a cell spanning from an earlier row or column covers the place).
+        /// </summary>
+        public TableCellBlockBox FindCellAt(int row, int column)
+        {
+            TableCellBlockBox cell;
+            return mCellOrigins.TryGetValue(Key(row, column), out cell) ? cell : null;
+        }
+
+        internal void SetCellOrigin(int row, int column, TableCellBlockBox cell)
+        {
+            mCellOrigins[Key(row, column)] = cell;
+        }
+
+        static long Key(int row, int column)
+        {
+            return ((long)row << 32) | (uint)column;
+        }
     }
 }

@@ -1,28 +1,31 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The box of a table cell (td, th).
+    /// </summary>
     public class TableCellBlockBox : BlockBox
     {
-        public TableColumn TableColumn { get; }
+        internal TableCellBlockBox(BoxLayout layout, XmlNode element, CssComputedStyle style, int colSpan, int rowSpan)
+            : base(layout, element, style, CssDisplayType.TableCell)
+        {
+            ColSpan = colSpan;
+            RowSpan = rowSpan;
+        }
+
+        /// <summary>The column the cell starts in.</summary>
+        public TableColumn TableColumn { get; internal set; }
+
         public int ColSpan { get; }
+
         public int RowSpan { get; }
-        public Margin ComputePadding() { throw new NotImplementedException(); }
+
+        /// <summary>The cell's padding in pixels.</summary>
+        public Margin ComputePadding()
+        {
+            return CachedStyle.GetSides("padding-{0}");
+        }
     }
 }

@@ -1,26 +1,22 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
-using System.Xml;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
-using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// A column of a table.
+    /// </summary>
     public class TableColumn
     {
+        internal TableColumn(float width, StringList localConditions)
+        {
+            Width = width;
+            LocalConditions = localConditions;
+        }
+
+        /// <summary>Width in pixels.</summary>
         public float Width { get; }
+
+        /// <summary>Condition tags of the col (and its colgroup) element; null when there are none.</summary>
         public StringList LocalConditions { get; }
     }
 }

@@ -1,26 +1,21 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The wrapper box of a table element: its caption box (if any) and the table box.
+    /// </summary>
     public class TableOuterBox : Box
     {
-        public TableBox InnerTable { get; }
-        public IBox CaptionBox { get; }
+        internal TableOuterBox(BoxLayout layout, XmlNode element, CssComputedStyle style)
+            : base(layout, element, style, CssDisplayType.Table)
+        {
+        }
+
+        public TableBox InnerTable { get; internal set; }
+
+        /// <summary>The box of the first caption, or null.</summary>
+        public IBox CaptionBox { get; internal set; }
     }
 }

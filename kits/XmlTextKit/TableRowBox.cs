@@ -1,27 +1,27 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Threading.Tasks;
 using System.Xml;
-using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
-using TELTATRO.MifKit;
 using TELTATRO.CssKit;
-using TELTATRO.XmlTextApi;
-using TELTATRO.XmlTextKit;
-using TELTATRO.XmlFormatKit;
-using TELTATRO.XmlConditionsKit;
-using TELTATRO.XmlPageKit;
-using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultCompilerKit;
-using ValueType = TELTATRO.MifKit.ValueType;
 
 namespace TELTATRO.XmlTextKit
 {
+    /// <summary>
+    /// The box of a table row; its cell boxes are its child boxes.
+    /// </summary>
     public class TableRowBox : Box
     {
+        internal TableRowBox(BoxLayout layout, XmlNode element, CssComputedStyle style, TableBox table, int rowIndex)
+            : base(layout, element, style, CssDisplayType.TableRow)
+        {
+            Table = table;
+            RowIndex = rowIndex;
+            Cells = new List<TableCellBlockBox>();
+        }
+
         public List<TableCellBlockBox> Cells { get; }
+
         public TableBox Table { get; }
+
+        /// <summary>Index of the row in Table.Rows.</summary>
         public int RowIndex { get; }
     }
 }
