@@ -415,7 +415,7 @@ namespace TELTATRO.CatapultCompilerKit
             XmlElement first = toc.Document.DocumentElement["TocEntry"];
             if (first != null)
                 first.SetAttribute("BreakType", "chapter");
-            mGeneratedTocEntry = GenerateProxyEntry(toc, "TableOfContents", "Table of Contents", "tocProxy");
+            mGeneratedTocEntry = GenerateProxyEntry(toc, "Contents", "Contents", "tocProxy");
             return mGeneratedTocEntry;
         }
 
@@ -775,7 +775,7 @@ namespace TELTATRO.CatapultCompilerKit
         protected MifNode CreateXRef(IBox box)
         {
             string format = box.GetStyle().LookupString("mc-format", null) ?? "{quote}{paratext}{quote} {pageref}";
-            string definition = sFormatCommand.Replace(format.Trim('"', '\''), m =>
+            string definition = sFormatCommand.Replace(format, m =>
             {
                 switch (m.Groups[1].Value)
                 {
