@@ -1139,10 +1139,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			string strName = n.Name;
 			string strClass = XmlNodeWrapper.GetAttributeString( n, "class", null, true, null, true );
 
-			// The prefix "TorbeTra:" is 9 characters long, yet Substring(7) removes only 7 of
-			// them.
 			if( strName.StartsWith( "TorbeTra:" ) )
-				strName = strName.Substring( 7 );
+				strName = strName.Substring( 9 );
 
 			// A class attribute takes priority; list items without a class get their list type
 			// appended to the name through AppendListType.

@@ -366,6 +366,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
                             // The topic title replaces the TOC title, so a chapter opened by this
                             // topic is named after the topic.
                             mLastTocTitle = GetTopicTitle(topic); // we will use the first topic title as the filename
+                            GenerateToc(topic, node);
+                            GenerateFullToc(node);
                             bool shouldProcess = true; // only process if this topic is not already processed
                             string key;
                             bool tryGetValue = mProcessedTopics.TryGetValue(sourceUrl.PlainPath, out key);
