@@ -730,14 +730,14 @@ namespace TELTATRO.CatapultCompilerKit
             return new CssInheritedStyle(new CssComputedStyle(box.Layout.Stylesheet.GetUncachedStyle(element, element, skip), true));
         }
 
-        /// <summary>The CSS margin-left of a style in points; -1 when unset.</summary>
+        /// <summary>The CSS margin-left of a style in points; 0 when unset.</summary>
         protected float GetLeftMargin(IInheritedStyle style)
         {
             string margin = style.Style.LookupString("margin-left");
             if (String.IsNullOrEmpty(margin))
-                return -1;
+                return 0;
             Value value = new Value(margin);
-            return value.IsNumber ? value.GetPointValue(style.WidthPixels, style.FontSizePoints) : -1;
+            return value.IsNumber ? value.GetPointValue(style.WidthPixels, style.FontSizePoints) : 0;
         }
 
         /// <summary>
