@@ -734,10 +734,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 protected Value GetRoundedPadding(float padding)
                 {
                         Value temp = new Value(padding, Unit.Pixels);
-                        temp = temp.ToUnit(Unit.Inches);
-                        // The value is rounded to a whole number in inches, with halves going away
-                        // from zero. Whenever the result is below 2 points, its number is set to 2
-                        // in that same unit.
+                        temp = temp.ToUnit(Unit.Pt);
+                        // The value is rounded to a whole number of points, with halves going away
+                        // from zero. Whenever the result is below 2 points, it is set to 2 points.
                         temp.NumberValue = (float)Math.Round(temp.NumberValue, MidpointRounding.AwayFromZero);
                         if (temp.GetPointValue() < 2)
                         {
