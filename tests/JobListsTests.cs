@@ -12,7 +12,7 @@ namespace TELTATRO.Tests
     /// proxies, the target's generated proxies and ComputeToc (tests/data/jobs/joblists).
     /// </summary>
     [Collection("HostSettings")]
-    public class JoblistsTests
+    public class JobListsTests
     {
         /// <summary>The paragraph tags, strings and cross-reference sources of the body flow, joined by '|'.</summary>
         static string Flow(string mif)
