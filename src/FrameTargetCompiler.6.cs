@@ -875,13 +875,13 @@ using ValueType = TELTATRO.MifKit.ValueType;
 
 			// Remove the paragraph in the note block from the main text
 			XmlNodeList paragraphList = XmlNodeWrapper.LookupChildren(footnoteBlockNode, "p");
-			// The note's paragraphs are moved out of the text flow into notesList, one per p
-			// child, starting at startNode. The loop stops early at the end of the flow. Without p
-			// children, only startNode is moved.
+			// The note's paragraphs are moved out of the text flow into notesList: startNode (the
+			// number) and one per p child after it. The loop stops early at the end of the flow.
+			// Without p children, only startNode is moved.
 			if (paragraphList.Count > 0)
 			{
 				MifNode current = startNode;
-				for (int numParagraph = paragraphList.Count; numParagraph > 0; --numParagraph)
+				for (int numParagraph = paragraphList.Count + 1; numParagraph > 0; --numParagraph)
 				{
 					if (current == null)
 					{
