@@ -56,7 +56,8 @@ namespace TELTATRO.CatapultCompilerKit
         /// <summary>
         /// Builds the target: Init, ProcessAllContent, GenerateFinalOutputToc(FullTocFile),
         /// GenerateFinalOutputIndex, GenerateFinalOutputConcepts, GenerateFinalTarget1 and
-        /// SaveOutputFiles, in that order. Returns the produced files.
+        /// SaveOutputFiles, in that order. Returns the produced files, the final output (the one
+        /// to view) first when it was written.
         /// </summary>
         public CatapultTargetOutputFile Build(ExecContext context)
         {
@@ -67,6 +68,8 @@ namespace TELTATRO.CatapultCompilerKit
             GenerateFinalOutputIndex();
             GenerateFinalOutputConcepts();
             OutputFile = GenerateFinalTarget1();
+            if (File.Exists(OutputFile.ToFileSystemPath()))
+                OutputUrls.Insert(0, new Url(OutputFile));
             CatapultTargetOutputFile output = new CatapultTargetOutputFile();
             SaveOutputFiles(output);
             return output;
