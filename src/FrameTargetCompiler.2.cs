@@ -50,7 +50,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			// pair, or else normal, or else whichever of right or left exists.
 			if (string.Compare(pageType, "first", true) == 0) {
 				if (firstPageExists)
-					ret.Add(pageType);
+					ret.Add("first");
 
 				if (rightPageExists && leftPageExists) {
 					ret.Add("right");
