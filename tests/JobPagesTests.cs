@@ -9,7 +9,7 @@ namespace TELTATRO.Tests
     /// CSS page properties, and the variables of header and footer flows.
     /// </summary>
     [Collection("HostSettings")]
-    public class jobpagesTests
+    public class JobPagesTests
     {
         private static readonly Lazy<JobRunner> Bad = new Lazy<JobRunner>(() => JobRunner.Build("jobpages", "Bad"));
 
