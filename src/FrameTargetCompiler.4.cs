@@ -25,7 +25,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 #pragma warning disable 1591
 	public partial class FrameTargetCompiler : PrinterBasedTargetCompiler
 	{
-		protected string ConvertFormat( string format, IBox box )
+		protected override string ConvertFormat( string format, IBox box )
 		{
 			using( TokenCollection tc = TokenCollection.Create( format ) )
 			{

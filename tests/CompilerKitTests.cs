@@ -56,6 +56,7 @@ namespace TELTATRO.Tests
             protected override void GenerateFinalOutputConcepts() => Calls.Add("Concepts");
             protected override void SaveOutputFiles(CatapultTargetOutputFile output) => Calls.Add("Save");
             protected override CatapultTocFile GenerateComputedToc1(IUrl outputFile, int depth) => null;
+            protected override string ConvertFormat(string format, IBox box) => format;
             protected override int ProcessTocProxy(IBox box) { Calls.Add("TocProxy"); return 1; }
             protected override int ProcessIndexProxy(IBox box) { Calls.Add("IndexProxy"); return 1; }
             protected override int ProcessGlossaryProxy(IBox box) { Calls.Add("GlossaryProxy"); return 1; }

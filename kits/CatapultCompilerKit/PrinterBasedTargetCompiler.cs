@@ -29,7 +29,6 @@ namespace TELTATRO.CatapultCompilerKit
     {
         private static readonly char[] sConditionSeparators = { ',', ';' };
         private static readonly Regex sVariableRef = new Regex(@"\[%=([^%\]]+)%\]");
-        private static readonly Regex sFormatCommand = new Regex(@"\{(\w+)\}");
         private static readonly Regex sHeading = new Regex(@"^h([1-6])$", RegexOptions.IgnoreCase);
 
         private HashSet<string> mExcludedConditions;
@@ -772,33 +771,19 @@ namespace TELTATRO.CatapultCompilerKit
 
         /// <summary>
         /// A new MIF cross-reference format for the box (not yet in any document): an empty
-        /// XRefName and the XRefDef converted from the box's mc-format ({paratext}, {page},
-        /// {pageref}, {paranum}, {paranumonly}, {chapnum}, {volnum}, {quote}).
+        /// XRefName and the XRefDef that ConvertFormat makes of the box's mc-format.
         /// </summary>
         protected MifNode CreateXRef(IBox box)
         {
             string format = box.GetStyle().LookupString("mc-format", null) ?? "{quote}{paratext}{quote} {pageref}";
-            string definition = sFormatCommand.Replace(format, m =>
-            {
-                switch (m.Groups[1].Value)
-                {
-                    case "para":
-                    case "paratext": return "<$paratext>";
-                    case "page": return "<$pagenum>";
-                    case "pageref": return GetLanguageSkinProperty(GetComputedLanguage(), "Formats/CrossReferenceOnPage", "on page ") + "<$pagenum>";
-                    case "paranum": return "<$paranum>";
-                    case "paranumonly": return "<$paranumonly>";
-                    case "chapnum": return "<$chapnum>";
-                    case "volnum": return "<$volnum>";
-                    case "quote": return "\"";
-                    default: return "";
-                }
-            });
             MifNode xref = mScratchMif.CreateNode("XRefFormat");
             xref.AddChild("XRefName", "");
-            xref.AddChild("XRefDef", definition);
+            xref.AddChild("XRefDef", ConvertFormat(format, box));
             return xref;
         }
+
+        /// <summary>Converts a format's {commands} into the output's own building blocks.</summary>
+        protected abstract string ConvertFormat(string format, IBox box);
 
         #endregion
 
