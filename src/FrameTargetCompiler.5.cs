@@ -669,6 +669,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
             SetProgress2(0, TocLinks.Count);
 
             mFrameTocFile = ApplyConditions(FullTocFile);
+            ProcessTocEntryChildNodes(mFrameTocFile.XmlRoot, 1);
           
             // toc entry related stuff
 
