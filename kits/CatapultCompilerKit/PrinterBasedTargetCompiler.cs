@@ -56,7 +56,7 @@ namespace TELTATRO.CatapultCompilerKit
         /// <summary>
         /// Builds the target: Init, ProcessAllContent, GenerateFinalOutputToc(FullTocFile),
         /// GenerateFinalOutputIndex, GenerateFinalOutputConcepts, GenerateFinalTarget1 and
-        /// SaveOutputFiles, in that order. Returns the produced files.
+        /// SaveOutputFiles, in that order. Returns the produced files, the final target first.
         /// </summary>
         public CatapultTargetOutputFile Build(ExecContext context)
         {
@@ -67,6 +67,12 @@ namespace TELTATRO.CatapultCompilerKit
             GenerateFinalOutputIndex();
             GenerateFinalOutputConcepts();
             OutputFile = GenerateFinalTarget1();
+            // The final target (book or PDF) is reported first, so that it is the one viewed.
+            if (OutputFile != null && OutputFile.DoesFileExist())
+            {
+                OutputUrls.Remove(OutputFile.ToUrl());
+                OutputUrls.Insert(0, OutputFile.ToUrl());
+            }
             CatapultTargetOutputFile output = new CatapultTargetOutputFile();
             SaveOutputFiles(output);
             return output;
