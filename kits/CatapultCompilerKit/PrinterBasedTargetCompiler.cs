@@ -67,8 +67,12 @@ namespace TELTATRO.CatapultCompilerKit
             GenerateFinalOutputIndex();
             GenerateFinalOutputConcepts();
             OutputFile = GenerateFinalTarget1();
-            if (File.Exists(OutputFile.ToFileSystemPath()))
-                OutputUrls.Insert(0, new Url(OutputFile));
+            // The final target (book or PDF) is reported first, so that it is the one viewed.
+            if (OutputFile != null && OutputFile.DoesFileExist())
+            {
+                OutputUrls.Remove(OutputFile.ToUrl());
+                OutputUrls.Insert(0, OutputFile.ToUrl());
+            }
             CatapultTargetOutputFile output = new CatapultTargetOutputFile();
             SaveOutputFiles(output);
             return output;
