@@ -7,7 +7,7 @@ namespace TELTATRO.Tests
 {
     /// <summary>Jobs 1 and 2 of the plan (build a book; output kinds) on tests/data/jobs/jobbook.</summary>
     [Collection("HostSettings")]
-    public class JobbookTests
+    public class JobBookTests
     {
         [Fact]
         public void BookWalksTheTocIntoChaptersAndSkipsBadLinks()
