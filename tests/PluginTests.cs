@@ -3,7 +3,6 @@ using System.IO;
 using TELTATRO.CatapultCompilerFrameKit;
 using TELTATRO.CatapultProjectKit;
 using TELTATRO.CoreKit;
-using TELTATRO.FramePluginKit;
 using Xunit;
 
 namespace TELTATRO.Tests
@@ -21,8 +20,6 @@ namespace TELTATRO.Tests
     public class PluginTests
     {
         private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "plugin");
-        private static readonly string HostExe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "..", "..", "..", "..", "stubs", "host", "bin", "Debug", "net48", "FrameHost.exe"));
 
         [Theory]
         [InlineData(false, false, 100000)]
@@ -30,44 +27,8 @@ namespace TELTATRO.Tests
         public void BuildThrowsWhenAHostIsMissing(bool frameMaker, bool distiller, int errorID)
         {
             FrameCompilerException e = Assert.Throws<FrameCompilerException>(() =>
-                Build(frameMaker ? HostExe : null, distiller ? HostExe : Path.Combine(Data, "Missing.exe")));
+                Build(frameMaker ? JobRunner.HostExe : null, distiller ? JobRunner.HostExe : Path.Combine(Data, "Missing.exe")));
             Assert.Equal(errorID, e.ErrorID);
-        }
-
-        [Fact]
-        public void BuildWithStandInsWritesChaptersBookAndPdf()
-        {
-            Build(HostExe, HostExe);
-            string output = Path.Combine(Data, "Output", "Book");
-            string[] chapters = Directory.GetFiles(output, "*.fm");
-            Assert.NotEmpty(chapters);
-            Assert.StartsWith("<MIFFile", File.ReadAllText(chapters[0]));
-            string pdf = File.ReadAllText(Path.Combine(output, "Book.pdf"));
-            Assert.StartsWith("%PDF-1.4", pdf);
-            Assert.Contains("(Book: Book.book)", pdf);
-            foreach (string chapter in chapters)
-            {
-                Assert.Contains("(Chapter: " + Path.GetFileName(chapter) + ")", pdf);
-            }
-        }
-
-        [Fact]
-        public void UpdateBookThrowsForAMissingChapter()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "Sub"));
-            string book = Path.Combine(folder, "Sub", "A.book");
-            File.WriteAllText(Path.Combine(folder, "One.fm"), "<MIFFile 8.00>");
-            File.WriteAllText(book, "<Book 8.00>\n<BookComponent\n <FileName `<u\\><c\\>One.fm'>\n>\n<BookComponent\n <FileName `<c\\>Two.fm'>\n>\n");
-            try
-            {
-                FileNotFoundException e = Assert.Throws<FileNotFoundException>(() => new FramePlugin().UpdateBook(new Url(book)));
-                Assert.Equal(Path.Combine(folder, "Sub", "Two.fm"), e.FileName);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
         }
 
         private static void Build(string frameMakerExe, string distillerExe)

@@ -8,30 +8,17 @@ namespace TELTATRO.CoreKit
     {
         private volatile bool mAborted;
 
-        public ExecContext() { }
-
         public List<string> Lines { get; } = new List<string>();
         public List<LogEntry> Warnings { get; } = new List<LogEntry>();
 
-        public bool IsAborted
-        {
-            get { return mAborted; }
-        }
-
         public void LogLine(string line)
         {
-            lock (Lines)
-            {
-                Lines.Add(line);
-            }
+            Lines.Add(line);
         }
 
         public void LogWarning(LogEntry entry)
         {
-            lock (Warnings)
-            {
-                Warnings.Add(entry);
-            }
+            Warnings.Add(entry);
         }
 
         /// <summary>Asks the build to stop at its next ThrowOnAborted.</summary>

@@ -228,11 +228,6 @@ namespace TELTATRO.CssKit
             get { return Length("margin-bottom"); }
         }
 
-        public Value MarginLeft
-        {
-            get { return Length("margin-left"); }
-        }
-
         public Value MarginRight
         {
             get { return Length("margin-right"); }
