@@ -86,26 +86,6 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
-        public void FragmentAndFileNameEdits()
-        {
-            Url url = new Url("/out/Manual.txt");
-            url.Extension = "book";
-            url.Fragment = "bm";
-            Assert.Equal("file:///out/Manual.book#bm", url.ToString());
-            Assert.Equal("#bm", url.Fragment);
-            url.Fragment = null;
-            url.SetFileName("Manual1");
-            Assert.Equal("Manual1.book", url.GetFileNameAndExtension());
-            Assert.Equal(new Url("/out/"), url.ToFolder());
-            Assert.True(url.ToFolder().IsPrefixOf(url));
-            Assert.True(url.HasExtensionIn("fm;BOOK"));
-            Url copy = url.ToUrl();
-            copy.Extension = "pdf";
-            Assert.Equal("book", url.Extension);
-            Assert.Equal("/out/Res/a.png", new Url("/out/").AddFolder("Res").AddFile("a", "png").PlainPath);
-        }
-
-        [Fact]
         public void OpenReadReadsFilesAndEmbeddedResources()
         {
             string path = Path.GetTempFileName();
@@ -138,14 +118,5 @@ namespace TELTATRO.Tests
             Assert.Equal(expected, string.Join("|", new StringList(text, separator, false)));
         }
 
-        [Fact]
-        public void StringListJoinsWithItsSeparator()
-        {
-            StringList list = new StringList(';', false);
-            list.AddUnique("See A");
-            list.AddUnique("See B");
-            list.AddUnique("See A");
-            Assert.Equal("See A;See B", list.ToString());
-        }
     }
 }

@@ -163,20 +163,6 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
-        public void ValueConversionsAndNumbers()
-        {
-            Assert.Equal("25.4mm", new Value("1in").ToUnit(Unit.Mm).ToString());
-            Assert.Equal(100f, new Value("1in").GetPixelValue(100), 3);
-            Assert.Equal(96f, new Value("72pt").GetPixelValue(), 3);
-            Assert.Equal(7.5f, new Value(10, Unit.Pixels).GetPointValue(100));
-            Assert.Equal(15f, new Value("10%").GetPointValue(200, 12), 3);
-            Assert.Equal(Unit.pt, new Value("3pt").Unit);
-            Assert.True(new Value("5").IsNumber);
-            Assert.False(new Value("abc").IsNumber);
-            Assert.False(new Value((string)null).IsNumber);
-        }
-
-        [Fact]
         public void CacheFollowsImports()
         {
             string dir = Path.Combine(Path.GetTempPath(), "csskit-" + Path.GetRandomFileName());

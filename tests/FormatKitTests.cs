@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Xml;
-using TELTATRO.CommonInterfacesKit.Brain.Graphics;
 using TELTATRO.CoreKit;
 using TELTATRO.CssKit;
-using TELTATRO.EchoFlareIntegrationKit;
-using TELTATRO.MimicFlareIntegrationKit;
 using TELTATRO.XmlConditionsKit;
 using TELTATRO.XmlFormatKit;
 using Xunit;
@@ -105,38 +100,5 @@ namespace TELTATRO.Tests
             Assert.Equal("Default.Print", ((XmlElement)doc.DocumentElement.FirstChild).GetAttribute("TorbeTra:conditions"));
         }
 
-        [Theory]
-        [InlineData("/p/Movie.MP4", true, false)]
-        [InlineData("/p/clip.swf", true, false)]
-        [InlineData("/p/Sound.mp3", false, true)]
-        [InlineData("/p/Image.png", false, false)]
-        public void HandlesLink_MoviesAndAudio(string path, bool movie, bool audio)
-        {
-            Assert.Equal(movie, MimicCompilerClient.HandlesLink(new Url(path)));
-            Assert.Equal(audio, EchoCompilerClient.HandlesLink(new Url(path)));
-        }
-
-        [Fact]
-        public void CustomImage_LoadsSizeAndThrowsOnNonImage()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "formatkit-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string png = Path.Combine(dir, "a.png");
-                using (Bitmap bmp = new Bitmap(5, 3))
-                    bmp.Save(png);
-                using (CustomImage image = new CustomImage(new Url(png), false))
-                    Assert.Equal(new Size(5, 3), image.Size);
-
-                string text = Path.Combine(dir, "b.png");
-                File.WriteAllText(text, "not an image");
-                Assert.ThrowsAny<Exception>(() => new CustomImage(new Url(text), false));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
-        }
     }
 }

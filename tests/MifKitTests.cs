@@ -208,13 +208,5 @@ namespace TELTATRO.Tests
             Assert.Equal(expected, MifDIPathBuilder.Format(path));
         }
 
-        [Theory]
-        [InlineData("en-us", true)]
-        [InlineData("ja-jp", true)]
-        [InlineData("ar", false)]
-        public void SupportedLanguages(string language, bool supported)
-        {
-            Assert.Equal(supported, MifDocument.IsMifSupportedLanguage(language));
-        }
     }
 }

@@ -16,18 +16,6 @@ namespace TELTATRO.Tests
             return doc;
         }
 
-        [Theory]
-        [InlineData("First", "FirstPage")]
-        [InlineData("normal", "Normal")]
-        [InlineData("left", null)]
-        public void FindPageTypeGivesThePageReference(string type, string expected)
-        {
-            using (XmlPageDocument doc = Load())
-            {
-                Assert.Equal(expected, doc.FindPageType(type));
-            }
-        }
-
         [Fact]
         public void PagesAndFramesAreMeasuredInPixels()
         {

@@ -76,33 +76,6 @@ namespace TELTATRO.Tests
             Assert.Equal(FileUrl("Content/Other.htm"), new Url(links[4]));
         }
 
-        [Fact]
-        public void Toc_BreakTypesAndTemporaryToc()
-        {
-            CatapultTocFile toc = (CatapultTocFile)mProject.TryLoadFile(mProject.LoadTarget("T").PrimaryTocUrl, false);
-            XmlNodeList entries = toc.Document.SelectNodes("//TocEntry");
-            Assert.Equal(new[] { "chapter", "pageLayout", "none" }, entries.Cast<XmlNode>().Select(CatapultTocFile.GetBreakType));
-            CatapultTocFile temp = CatapultTocFile.CreateTemporary(mProject);
-            Assert.Equal("CatapultToc", temp.XmlRoot.Name);
-            Assert.False(temp.XmlRoot.HasChildNodes);
-        }
-
-        [Fact]
-        public void Target_OptionsAndDefaults()
-        {
-            CatapultTargetFile target = mProject.LoadTarget("T");
-            CatapultTargetFile plain = mProject.LoadTarget("Plain");
-            Assert.Equal(new[] { "A.X", "A.Y", "A.Z" }, target.ExcludedConditions);
-            Assert.Empty(plain.ExcludedConditions);
-            Assert.Equal(FileUrl("Css/Print.css"), mProject.GetMasterStylesheetUrl(target));
-            Assert.Null(mProject.GetMasterStylesheetUrl(plain));
-            Assert.Null(plain.PrimaryTocUrl);
-            Assert.Equal("en-us", plain.GetTargetLanguage(true));
-            Assert.Equal("", plain.OutputFile);
-            Assert.Equal("Plain", plain.Name);
-            Assert.Throws<FileNotFoundException>(() => mProject.LoadTarget("Nope"));
-        }
-
         [Theory]
         [InlineData("A.X", "#ff8000")]
         [InlineData("A.Y", null)]

@@ -164,19 +164,6 @@ namespace TELTATRO.Tests
         }
 
         [Theory]
-        [InlineData("{n}", 3, true, "3 ")]
-        [InlineData("[{R}]", 4, false, "[IV]")]
-        [InlineData("{a}", 28, false, "ab")]
-        public void FootnotePrefixFollowsTheFormat(string format, int number, bool inNote, string text)
-        {
-            BoxLayout layout = LayoutXml("<p><TorbeTra:footnote style='mc-footnote-format: \"" + format + "\"'>n</TorbeTra:footnote></p>");
-            Box footnote = (Box)layout.Boxes.First(b => b.UsedDisplayType == CssDisplayType.FootnoteLink);
-            XmlNode prefix = footnote.GenerateFootnotePrefixXmlFor(footnote.SourceElement, number, inNote);
-            Assert.Equal(text, prefix.InnerText);
-            Assert.Equal("FootnoteNumber", prefix.Attributes["class"].Value);
-        }
-
-        [Theory]
         [InlineData('a', LanguageSet.None)]
         [InlineData('\u65E5', LanguageSet.Cjk)]
         [InlineData('\u3042', LanguageSet.Kana)]

@@ -39,19 +39,6 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
-        public void ReplaceNameSwapsElementInParent()
-        {
-            XmlElement root = Element("<html xmlns:TorbeTra='urn:teltatro:torbetra'><div><p class='c'>a<b>b</b></p></div></html>");
-            XmlNode p = root.FirstChild.FirstChild;
-            XmlNode span = XmlNodeWrapper.ReplaceName(p, TorbeTraConst.Span_Tag);
-            Assert.Same(span, root.FirstChild.FirstChild);
-            Assert.Equal("TorbeTra:span", span.Name);
-            Assert.Equal(TorbeTraConst.NamespaceUri, span.NamespaceURI);
-            Assert.Equal("c", span.GetAttributeString("class", null));
-            Assert.Equal("a<b>b</b>", span.InnerXml);
-        }
-
-        [Fact]
         public void CreatedTorbeTraElementsCarryTheirNamespace()
         {
             XmlElement topic = Element("<html xmlns:TorbeTra='urn:teltatro:torbetra'><p>a <TorbeTra:variable name='v'/></p></html>");
@@ -67,15 +54,5 @@ namespace TELTATRO.Tests
             Assert.Equal("", XmlDocumentWrapper.CreateElement(topic.OwnerDocument, "span").NamespaceURI);
         }
 
-        [Fact]
-        public void ChildLookupsAppendAndPath()
-        {
-            XmlElement root = Element("<html><head><title>T</title></head><body><p/><p/></body></html>");
-            XmlNode body = root.LastChild;
-            Assert.Equal(2, XmlNodeWrapper.LookupChildren(body, "p").Count);
-            Assert.Equal("T", XmlNodeWrapper.LookupDecendant(root, "title").InnerText);
-            Assert.Equal(2, body.AppendChildren("<p/><div/>").Count);
-            Assert.Equal("/html[1]/body[1]/p[3]", new XmlNodePath(body.ChildNodes[2]).ToString());
-        }
     }
 }

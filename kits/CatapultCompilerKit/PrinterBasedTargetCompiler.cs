@@ -27,11 +27,9 @@ namespace TELTATRO.CatapultCompilerKit
     /// </summary>
     public abstract class PrinterBasedTargetCompiler : ILanguageSkinProvider
     {
-        private static readonly char[] sConditionSeparators = { ',', ';' };
         private static readonly Regex sVariableRef = new Regex(@"\[%=([^%\]]+)%\]");
         private static readonly Regex sHeading = new Regex(@"^h([1-6])$", RegexOptions.IgnoreCase);
 
-        private HashSet<string> mExcludedConditions;
         private HashSet<IUrl> mTocLinkUrls = new HashSet<IUrl>();
         private CatapultTocFile mFilteredToc;
         private XmlNode mGeneratedTocEntry;
@@ -95,7 +93,6 @@ namespace TELTATRO.CatapultCompilerKit
             try
             {
                 Project = Target.Project;
-                mExcludedConditions = new HashSet<string>(Target.ExcludedConditions.Select(c => c.Trim()), StringComparer.OrdinalIgnoreCase);
                 Medium = Target.LookupAttribute("Medium") ?? "print";
                 IsCloudBuild = false;
                 InPreviewMode = false;
@@ -122,8 +119,8 @@ namespace TELTATRO.CatapultCompilerKit
                     LogWarning(new LogEntry(SharedStrings.Compiler, "The primary TOC could not be loaded.", 10001) { File = Target.PrimaryTocUrl.ToFileSystemPath() });
                 }
 
-                GeneratePdf = IsTrue("GeneratePdf");
-                DisableMasterPages = IsTrue("DisableMasterPages");
+                GeneratePdf = Target.GetBool("GeneratePdf");
+                DisableMasterPages = Target.GetBool("DisableMasterPages");
                 ExpandingTextConversion = Target.LookupAttribute("ExpandingTextConversion") ?? "footnote";
                 PopupConversion = Target.LookupAttribute("PopupConversion") ?? "footnote";
 
@@ -487,7 +484,7 @@ namespace TELTATRO.CatapultCompilerKit
             foreach (XmlElement entry in entries)
             {
                 if (linkSeen && (CatapultTocFile.GetBreakType(entry) == "chapter" ||
-                    (masterPagesEnabled && entry.GetAttribute("StartSection") == "true")))
+                    (masterPagesEnabled && XmlNodeWrapper.GetAttributeBool(entry, "StartSection"))))
                     return true;
                 linkSeen |= entry.GetAttribute("Link").Length > 0;
             }
@@ -504,33 +501,13 @@ namespace TELTATRO.CatapultCompilerKit
         }
 
         /// <summary>
-        /// Updates the chapter and volume numbers at a chapter break: ChapterNumberReset/
-        /// VolumeNumberReset "reset" take ChapterNumber/VolumeNumber; otherwise the chapter number
-        /// goes up by one and the volume number goes up only on "increment".
+        /// Prepares the numbering of a TOC entry before it is processed. FrameTargetCompiler reads
+        /// the entry's ChapterNumber* and VolumeNumber* attributes itself into the book component,
+        /// so the base keeps no numbers of its own.
         /// </summary>
         protected void SetupAutoNumProperties(XmlNode tocEntry)
         {
-            if (CatapultTocFile.GetBreakType(tocEntry) != "chapter")
-                return;
-            XmlElement entry = (XmlElement)tocEntry;
-            ChapterNumber = NextNumber(entry, "ChapterNumber", ChapterNumber, true);
-            VolumeNumber = NextNumber(entry, "VolumeNumber", VolumeNumber, false);
         }
-
-        private static int NextNumber(XmlElement entry, string name, int current, bool increment)
-        {
-            string reset = entry.GetAttribute(name + "Reset");
-            int value;
-            if (reset == "reset" && Int32.TryParse(entry.GetAttribute(name), out value))
-                return value;
-            return increment || reset == "increment" ? current + 1 : current;
-        }
-
-        /// <summary>Current chapter number (set up at each chapter break).</summary>
-        protected int ChapterNumber { get; private set; }
-
-        /// <summary>Current volume number (set up at each chapter break).</summary>
-        protected int VolumeNumber { get; private set; } = 1;
 
         #endregion
 
@@ -573,8 +550,7 @@ namespace TELTATRO.CatapultCompilerKit
 
         private bool IsExcludedByConditions(string conditions)
         {
-            return !String.IsNullOrEmpty(conditions) &&
-                conditions.Split(sConditionSeparators).Any(tag => mExcludedConditions.Contains(tag.Trim()));
+            return !String.IsNullOrEmpty(conditions) && ConditionApplyer.IsExcluded(conditions);
         }
 
         /// <summary>
@@ -753,8 +729,8 @@ namespace TELTATRO.CatapultCompilerKit
         protected Size CalculateDimensions(Size originalSize, IBox box)
         {
             BoxStyle style = box.CachedStyle;
-            int width = ToPixels(style.UserWidth ?? style.Style.Width, style.WidthPixels);
-            int height = ToPixels(style.UserHeight ?? style.Style.Height, 0);
+            int width = ToPixels(style, style.UserWidth, style.WidthPixels);
+            int height = ToPixels(style, style.UserHeight, 0);
             if (width < 0 && height < 0)
                 return originalSize;
             if (height < 0)
@@ -764,13 +740,13 @@ namespace TELTATRO.CatapultCompilerKit
             return new Size(width, height);
         }
 
-        private static int ToPixels(Value value, float containerPixels)
+        private static int ToPixels(BoxStyle style, Value value, float containerPixels)
         {
             if (value == null || !value.IsNumber)
                 return -1;
-            if (value.Unit == Unit.percentage)
-                return containerPixels > 0 ? (int)Math.Round(containerPixels * value.NumberValue / 100) : -1;
-            return (int)Math.Round(value.GetPixelValue());
+            if (value.Unit == Unit.percentage && containerPixels <= 0)
+                return -1;
+            return (int)Math.Round(style.ToPixels(value, containerPixels));
         }
 
         /// <summary>
@@ -891,11 +867,6 @@ namespace TELTATRO.CatapultCompilerKit
 
         /// <summary>"tag" and "tag.class" met in the topics → the first topic's URL.</summary>
         protected Dictionary<string, string> ListOfStyleMap { get; private set; }
-
-        private bool IsTrue(string attribute)
-        {
-            return String.Equals(Target.LookupAttribute(attribute), "true", StringComparison.OrdinalIgnoreCase);
-        }
 
         private static IUrl FolderUrl(string path)
         {

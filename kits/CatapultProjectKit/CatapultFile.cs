@@ -15,7 +15,7 @@ namespace TELTATRO.CatapultProjectKit
             Document = document;
         }
 
-        /// <summary>URL of the file (null for an in-memory file); Save writes here.</summary>
+        /// <summary>URL of the file (null for an in-memory file); a topic's Save writes here.</summary>
         public IUrl SourceUrl { get; set; }
 
         /// <summary>The file's DOM.</summary>

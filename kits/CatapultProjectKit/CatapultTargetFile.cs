@@ -87,7 +87,8 @@ namespace TELTATRO.CatapultProjectKit
             return value == null ? null : new VariableDefinition(value);
         }
 
-        private bool GetBool(string name)
+        /// <summary>True when the attribute is "true" (any case).</summary>
+        internal bool GetBool(string name)
         {
             return String.Equals(LookupAttribute(name), "true", StringComparison.OrdinalIgnoreCase);
         }

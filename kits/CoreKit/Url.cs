@@ -53,7 +53,7 @@ namespace TELTATRO.CoreKit
             mPath = Normalize(AsFolder(mPath) + fileName.Replace('\\', '/'));
         }
 
-        /// <summary>Parses a URL; every option parses the same way (escapes decoded, path normalised).</summary>
+        /// <summary>Parses a URL; every option parses the same way.</summary>
         public Url(string url, UrlParseOptions options) : this(url)
         {
         }

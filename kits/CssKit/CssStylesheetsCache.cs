@@ -39,7 +39,7 @@ namespace TELTATRO.CssKit
             {
                 foreach (KeyValuePair<string, string> request in sheet.ImportRequests)
                 {
-                    CssStylesheet imported = GetStylesheet(new Url(url.ToFolder(), request.Key));
+                    CssStylesheet imported = GetStylesheet(new Url(request.Key).ToAbsolute(url));
                     if (imported != null)
                         sheet.Imports.Add(new KeyValuePair<CssStylesheet, string>(imported, request.Value));
                 }

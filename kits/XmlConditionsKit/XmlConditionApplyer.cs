@@ -31,17 +31,23 @@ namespace TELTATRO.XmlConditionsKit
             List<XmlNode> children = node.ChildNodes.Cast<XmlNode>().ToList();
             foreach (XmlNode child in children)
             {
-                if (child is XmlElement && IsExcluded((XmlElement)child))
+                if (child is XmlElement && IsExcluded(((XmlElement)child).GetAttribute("TorbeTra:conditions")))
                     node.RemoveChild(child);
                 else
                     ApplyConditions(child);
             }
         }
 
-        private bool IsExcluded(XmlElement element)
+        /// <summary>True when a conditions value ("Set.Tag" separated by ',' or ';') names an excluded tag.</summary>
+        public bool IsExcluded(string conditions)
         {
-            string conditions = element.GetAttribute("TorbeTra:conditions");
-            return conditions.Split(sSeparators).Any(tag => mExcludedTags.Contains(tag.Trim()));
+            return SplitTags(conditions).Any(mExcludedTags.Contains);
+        }
+
+        /// <summary>The tags of a conditions value, trimmed, empty ones left out.</summary>
+        public static IEnumerable<string> SplitTags(string conditions)
+        {
+            return conditions.Split(sSeparators).Select(tag => tag.Trim()).Where(tag => tag.Length > 0);
         }
     }
 }

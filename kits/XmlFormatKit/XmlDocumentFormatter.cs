@@ -39,7 +39,7 @@ namespace TELTATRO.XmlFormatKit
             foreach (XmlElement element in document.SelectNodes("//*"))
             {
                 string format = stylesheet.GetStyle(element).AutoNumberFormat;
-                if (format == null)
+                if (format == null || format == "none")
                     continue;
 
                 string number = Format(format, series);
@@ -100,7 +100,8 @@ namespace TELTATRO.XmlFormatKit
             return sb.ToString();
         }
 
-        private static string FormatCounter(int value, char kind)
+        /// <summary>The value as arabic (n), alphabetic (a, A: a..z, aa..) or roman (r, R) text.</summary>
+        internal static string FormatCounter(int value, char kind)
         {
             if (kind == 'n')
                 return value.ToString(CultureInfo.InvariantCulture);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using TELTATRO.CoreKit;
 using TELTATRO.CssKit;
+using TELTATRO.XmlConditionsKit;
 
 namespace TELTATRO.XmlTextKit
 {
@@ -11,8 +12,6 @@ namespace TELTATRO.XmlTextKit
     /// </summary>
     public abstract class BaseBox : IBox
     {
-        static readonly char[] sConditionSeparators = { ',', ';' };
-
         StringList mConditions;
 
         internal BaseBox(BoxLayout layout, XmlNode sourceNode, CssComputedStyle style, CssDisplayType displayType)
@@ -124,11 +123,8 @@ namespace TELTATRO.XmlTextKit
         internal static void AddConditions(StringList conditions, XmlNode element)
         {
             string text = ((XmlElement)element).GetAttribute("TorbeTra:conditions");
-            foreach (string tag in text.Split(sConditionSeparators))
-            {
-                if (tag.Trim().Length > 0)
-                    conditions.AddUnique(tag.Trim());
-            }
+            foreach (string tag in XmlConditionApplyer.SplitTags(text))
+                conditions.AddUnique(tag);
         }
 
         internal void Add(BaseBox child)

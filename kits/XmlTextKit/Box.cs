@@ -1,7 +1,7 @@
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using TELTATRO.CssKit;
+using TELTATRO.XmlFormatKit;
 using TELTATRO.XmlKit;
 
 namespace TELTATRO.XmlTextKit
@@ -29,35 +29,11 @@ namespace TELTATRO.XmlTextKit
         public XmlNode GenerateFootnotePrefixXmlFor(XmlNode element, int number, bool inNote)
         {
             string format = Layout.Stylesheet.GetStyle(element).LookupFullyInheritedString("mc-footnote-format", "{n}");
-            string text = sNumberToken.Replace(format, m => FormatNumber(number, m.Groups[1].Value[0]));
+            string text = sNumberToken.Replace(format, m => XmlDocumentFormatter.FormatCounter(number, m.Groups[1].Value[0]));
             XmlNode prefix = XmlDocumentWrapper.CreateElement(element.OwnerDocument, "TorbeTra:footnoteNumber");
             prefix.SetAttribute("class", "FootnoteNumber");
             prefix.InnerText = inNote ? text + " " : text;
             return prefix;
-        }
-
-        /// <summary>The number as arabic (n), roman (r, R) or alphabetic (a, A: a..z, aa..) text.</summary>
-        static string FormatNumber(int number, char style)
-        {
-            StringBuilder sb = new StringBuilder();
-            if (style == 'r' || style == 'R')
-            {
-                int[] values = { 1000, 900, 500, 400, 100, 90, 50, 40, 10, 9, 5, 4, 1 };
-                string[] digits = { "M", "CM", "D", "CD", "C", "XC", "L", "XL", "X", "IX", "V", "IV", "I" };
-                for (int i = 0; i < values.Length; i++)
-                {
-                    for (; number >= values[i]; number -= values[i])
-                        sb.Append(digits[i]);
-                }
-                return style == 'r' ? sb.ToString().ToLowerInvariant() : sb.ToString();
-            }
-            if (style == 'a' || style == 'A')
-            {
-                for (; number > 0; number = (number - 1) / 26)
-                    sb.Insert(0, (char)((style == 'a' ? 'a' : 'A') + (number - 1) % 26));
-                return sb.ToString();
-            }
-            return number.ToString();
         }
     }
 }
