@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.CatapultProjectKit
 {
@@ -36,13 +37,13 @@ namespace TELTATRO.CatapultProjectKit
         /// <summary>SortAs of the entry's first term; empty when unset.</summary>
         public static string GetSortAs(XmlNode entry)
         {
-            return CatapultProject.GetAttribute(entry.SelectSingleNode("Terms/Term"), "SortAs") ?? "";
+            return XmlNodeWrapper.GetAttributeString(entry.SelectSingleNode("Terms/Term"), "SortAs") ?? "";
         }
 
         /// <summary>Link of the definition; empty for an inline definition.</summary>
         public static string GetDefinitionLink(XmlNode entry)
         {
-            return CatapultProject.GetAttribute(entry["Definition"], "Link") ?? "";
+            return XmlNodeWrapper.GetAttributeString(entry["Definition"], "Link") ?? "";
         }
 
         /// <summary>Plain text of the definition.</summary>

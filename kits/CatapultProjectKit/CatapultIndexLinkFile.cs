@@ -17,10 +17,10 @@ namespace TELTATRO.CatapultProjectKit
             SeeAlsoTermMap = new Dictionary<string, CustomXmlNodeList>();
             foreach (XmlNode link in Nodes)
             {
-                string term = CatapultProject.GetAttribute(link, "Term");
+                string term = XmlNodeWrapper.GetAttributeString(link, "Term");
                 if (string.IsNullOrEmpty(term))
                     continue;
-                Dictionary<string, CustomXmlNodeList> map = CatapultProject.GetAttribute(link, "Type") == "SeeAlso" ? SeeAlsoTermMap : SeeTermMap;
+                Dictionary<string, CustomXmlNodeList> map = XmlNodeWrapper.GetAttributeString(link, "Type") == "SeeAlso" ? SeeAlsoTermMap : SeeTermMap;
                 CustomXmlNodeList links;
                 if (!map.TryGetValue(term, out links))
                     map[term] = links = new CustomXmlNodeList();

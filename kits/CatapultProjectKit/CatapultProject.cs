@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
 using TELTATRO.XmlTextKit;
 
 namespace TELTATRO.CatapultProjectKit
@@ -43,7 +44,7 @@ namespace TELTATRO.CatapultProjectKit
         /// <summary>Project-wide default page layout (project-relative link), or null.</summary>
         public string MasterPageLayout
         {
-            get { return GetAttribute(mDocument.DocumentElement, "MasterPageLayout"); }
+            get { return XmlNodeWrapper.GetAttributeString(mDocument.DocumentElement, "MasterPageLayout"); }
         }
 
         /// <summary>
@@ -75,7 +76,7 @@ namespace TELTATRO.CatapultProjectKit
             if (dot <= 0)
                 return Color.Empty;
             XmlDocument set = LoadProjectXml("Project/ConditionTagSets/" + tag.Substring(0, dot) + ".flcts");
-            string color = GetAttribute(FindChild(set?.DocumentElement, "ConditionTag", tag.Substring(dot + 1)), "BackgroundColor");
+            string color = XmlNodeWrapper.GetAttributeString(FindChild(set?.DocumentElement, "ConditionTag", tag.Substring(dot + 1)), "BackgroundColor");
             if (String.IsNullOrEmpty(color))
                 return Color.Empty;
             try
@@ -181,16 +182,10 @@ namespace TELTATRO.CatapultProjectKit
                 return null;
             foreach (XmlNode child in parent.ChildNodes)
             {
-                if (child.NodeType == XmlNodeType.Element && child.Name == elementName && GetAttribute(child, "Name") == name)
+                if (child.NodeType == XmlNodeType.Element && child.Name == elementName && XmlNodeWrapper.GetAttributeString(child, "Name") == name)
                     return child;
             }
             return null;
-        }
-
-        /// <summary>Attribute value, or null when the node or the attribute is missing.</summary>
-        internal static string GetAttribute(XmlNode node, string name)
-        {
-            return node?.Attributes?[name]?.Value;
         }
 
         /// <summary>Splits a list at the separators, trimming the items and dropping empty ones.</summary>

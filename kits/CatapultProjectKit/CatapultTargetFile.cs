@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.CatapultProjectKit
 {
@@ -73,7 +74,7 @@ namespace TELTATRO.CatapultProjectKit
         /// <summary>Raw attribute of the target root, or null when absent.</summary>
         public string LookupAttribute(string name)
         {
-            return CatapultProject.GetAttribute(XmlRoot, name);
+            return XmlNodeWrapper.GetAttributeString(XmlRoot, name);
         }
 
         /// <summary>

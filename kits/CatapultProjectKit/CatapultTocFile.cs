@@ -1,5 +1,6 @@
 using System.Xml;
 using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.CatapultProjectKit
 {
@@ -24,7 +25,7 @@ namespace TELTATRO.CatapultProjectKit
         /// <summary>The entry's BreakType ("chapter", "pageLayout" ...), "none" when unset.</summary>
         public static string GetBreakType(XmlNode tocEntry)
         {
-            string breakType = CatapultProject.GetAttribute(tocEntry, "BreakType");
+            string breakType = XmlNodeWrapper.GetAttributeString(tocEntry, "BreakType");
             return string.IsNullOrEmpty(breakType) ? "none" : breakType;
         }
     }

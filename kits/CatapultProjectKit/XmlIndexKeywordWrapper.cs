@@ -1,5 +1,6 @@
 using System.Xml;
 using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.CatapultProjectKit
 {
@@ -19,7 +20,7 @@ namespace TELTATRO.CatapultProjectKit
         /// <summary>The terms of the element's term attribute.</summary>
         public StringList Terms
         {
-            get { return CatapultProject.Split(CatapultProject.GetAttribute(mNode, "term"), ';'); }
+            get { return CatapultProject.Split(XmlNodeWrapper.GetAttributeString(mNode, "term"), ';'); }
         }
 
         /// <summary>The level path of a term.</summary>

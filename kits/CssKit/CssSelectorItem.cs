@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.CssKit
 {
@@ -74,11 +75,11 @@ namespace TELTATRO.CssKit
                 return false;
             if (Element != null && !string.Equals(node.Name, Element, StringComparison.OrdinalIgnoreCase))
                 return false;
-            if (Id != null && Attribute(node, "id") != Id)
+            if (Id != null && XmlNodeWrapper.GetAttributeString(node, "id") != Id)
                 return false;
             if (Classes.Count == 0)
                 return true;
-            string[] classes = (Attribute(node, "class") ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string[] classes = (XmlNodeWrapper.GetAttributeString(node, "class") ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             return Classes.All(c => classes.Contains(c));
         }
 
@@ -97,12 +98,6 @@ namespace TELTATRO.CssKit
         public override string ToString()
         {
             return (Element ?? "*") + (Id != null ? "#" + Id : "") + string.Concat(Classes.Select(c => "." + c));
-        }
-
-        static string Attribute(XmlNode node, string name)
-        {
-            XmlAttribute attribute = node.Attributes[name];
-            return attribute == null ? null : attribute.Value;
         }
 
         static int ReadName(string text, int i)

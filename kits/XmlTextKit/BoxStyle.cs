@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Xml;
 using TELTATRO.CssKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.XmlTextKit
 {
@@ -131,8 +132,7 @@ namespace TELTATRO.XmlTextKit
 
         string GetAttribute(string name)
         {
-            XmlAttribute attribute = mElement == null || mElement.Attributes == null ? null : mElement.Attributes[name];
-            return attribute == null ? null : attribute.Value;
+            return XmlNodeWrapper.GetAttributeString(mElement, name);
         }
     }
 }
