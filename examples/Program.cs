@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using TELTATRO.CatapultCompilerFrameKit;
 using TELTATRO.CatapultCompilerKit;
 using TELTATRO.CatapultProjectKit;
@@ -21,19 +22,26 @@ namespace TELTATRO.Examples
                 return 2;
             }
 
-            CatapultProject project = CatapultProject.Open(new Url(Path.GetFullPath(args[0])));
-            CatapultTargetFile target = project.LoadTarget(args[1]);
-            FrameTargetCompiler compiler = new FrameTargetCompiler(target);
             ExecContext context = new ExecContext();
+            FrameTargetCompiler compiler;
             CatapultTargetOutputFile output;
             try
             {
+                CatapultProject project = CatapultProject.Open(new Url(Path.GetFullPath(args[0])));
+                CatapultTargetFile target = project.LoadTarget(args[1]);
+                compiler = new FrameTargetCompiler(target);
                 output = compiler.Build(context);
             }
             catch (TargetCompilerException e)
             {
                 PrintLog(context);
                 Console.Error.WriteLine("error {0}: {1}", e.ErrorID, e.Message);
+                return 1;
+            }
+            catch (Exception e) when (e is IOException || e is XmlException)
+            {
+                PrintLog(context);
+                Console.Error.WriteLine("error: " + e.Message);
                 return 1;
             }
 

@@ -88,7 +88,7 @@ namespace TELTATRO.FramePluginKit
             {
                 if (!File.Exists(chapter))
                 {
-                    throw new FileNotFoundException("The book's chapter was not found.", chapter);
+                    throw new FileNotFoundException("The book's chapter " + chapter + " was not found.", chapter);
                 }
             }
         }
