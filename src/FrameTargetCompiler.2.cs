@@ -215,7 +215,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				mCurrentChapter.SetDocumentBool("DTwoSides", false);
 
 			//set the starting page parity from the requested page type
-			if (pageType == "left") {
+			if (string.Compare(pageType, "left", true) == 0) {
 				mCurrentChapter.SetDocumentString("DParity", "FirstLeft");
 			} else {
 				//assume right

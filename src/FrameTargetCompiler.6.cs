@@ -758,7 +758,8 @@ using ValueType = TELTATRO.MifKit.ValueType;
 				FileSystem.Shared.DeleteFile (currUrl);
 			}
 
-			UrlList fmUrlList = FileSystem.Shared.CollectFiles(mBookUrl.ToFolder(), "*." + MifConst.Fm_Extension, FileTreeOperation.DoNotRecurse, HiddenAttributeOperation.Off);
+			// With mif output the MIF book and chapters are the output files.
+			UrlList fmUrlList = FileSystem.Shared.CollectFiles(mBookUrl.ToFolder(), "*." + (DefaultOutputExtension == "mif" ? "mif" : MifConst.Fm_Extension), FileTreeOperation.DoNotRecurse, HiddenAttributeOperation.Off);
 			OutputUrls.AppendUnique(fmUrlList);
 
 			// A PDF is made when the output file ends in pdf or when GeneratePdf is set.
@@ -772,7 +773,7 @@ using ValueType = TELTATRO.MifKit.ValueType;
 				ExecContext.ThrowOnAborted ();
 			}
 
-			return OutputFile;
+			return DefaultOutputExtension == "mif" ? mifUrl : OutputFile;
 		}
 
 	  protected override async Task<bool> ViewFinalTargetCoreAsync (IUrl url, string openWithCommand)

@@ -673,8 +673,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 						// Chapters that hold referenced topics are saved again because markers may
 						// have been added to them. Each chapter is saved only once.
-						MifDocument chapter = this.mTopic2ChapterMap[url];
-						if (!chaptersToSave.Contains(chapter))
+						MifDocument chapter;
+						if (this.mTopic2ChapterMap.TryGetValue(url, out chapter) && !chaptersToSave.Contains(chapter))
 							chaptersToSave.Add(chapter);
 
 						ExecContext.ThrowOnAborted();

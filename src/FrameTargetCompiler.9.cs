@@ -487,6 +487,13 @@ namespace TELTATRO.CatapultCompilerFrameKit
             if (link == null)
             {
                 link = Target.LookupAttribute("MasterPageLayout");
+                // As in Init, the project's layout applies when neither the entry nor the target
+                // names a layout or, with master pages enabled, a template page.
+                if (link == null && !String.IsNullOrEmpty(Project.MasterPageLayout) && (DisableMasterPages ||
+                    (XmlNodeWrapper.GetAttributeString(node, "MasterPage") == null && Target.LookupAttribute("MasterPage") == null)))
+                {
+                    link = Project.MasterPageLayout;
+                }
                 // At a chapter break with no layout anywhere but with a previous layout in use,
                 // the layout is processed with nulls instead of carrying the old one forward.
                 if (chapterBreak && link == null && mPreviousPageLayout != null)
@@ -736,7 +743,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 ProcessTocAutoNumbering();
 
                 // A pending page layout wins over a pending master page; only one of them is
-                // applied. Without either, a default master page is created.
+                // applied. Without either, or when neither made a body flow (a missing or
+                // excluded file, a template page without proxies), a default master page is
+                // created.
+                int textFlowCount = mTextFlowStack.Count;
                 if (mPendingPageLayout != null)
                 {
                     ProcessPageLayout(mPendingPageLayout, mPendingPageType);
@@ -747,7 +757,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     ProcessMasterPage(mPendingMasterPage);
                     mPendingMasterPage = null;
                 }
-                else
+                if (mTextFlowStack.Count == textFlowCount)
                 {
                     CreateDefaultMasterPage();
                 }

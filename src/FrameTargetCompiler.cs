@@ -328,10 +328,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
 					MifNode xrefNode = mCurrentParaLine.AddChild("XRef");
 					string identifier = GetTopicMarkerIdentifier(url);
 					xrefNode.AddChild("XRefName", mRelationshipXrefFormat);
-					// XRefSrcFile is left empty, which ties the reference to the same file. This
-					// assumes the marker identifier is found in the proxy's own chapter.
+					// XRefSrcFile is resolved to the topic's chapter file with the other pending
+					// cross-references; it is left empty within the proxy's own chapter.
 					xrefNode.AddChild("XRefSrcText", identifier + ":xref:marker");
-					xrefNode.AddChild("XRefSrcFile", "");
+					mPendingXRefs.Add(xrefNode.AddChild("XRefSrcFile", url.ToString()));
 					mCurrentParaLine.AddChild("XRefEnd");
 					placeholderNode = para;
 				}

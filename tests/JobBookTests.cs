@@ -52,6 +52,13 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void MifOutputReportsTheMifBookFirstThenItsChapters()
+        {
+            var run = JobRunner.Build("jobbook", "Mif");
+            Assert.Equal(new[] { "Mif.mif", "Only.mif" }, run.Output.Files.Select(f => Path.GetFileName(f.ToFileSystemPath())));
+        }
+
+        [Fact]
         public void TocWithoutUsableTopicsThrows40026()
         {
             FrameCompilerException e = Assert.Throws<FrameCompilerException>(() => JobRunner.Build("jobbook", "Empty"));

@@ -34,7 +34,7 @@ namespace TELTATRO.Tests
             Assert.Contains("MiniTOC1|_MiniToc1:xref:marker||MiniTOC2|_MiniToc2:xref:marker||MiniTOC1|_MiniToc3:xref:marker||h2|_MiniToc1:xref:marker|Beagles",
                 Flow(run.Mif("Dogs.fm")));
             string cats = Flow(run.Mif("Cats.fm"));
-            Assert.Contains("ConceptRelHeadingStyle|Concepts|ConceptRelItemStyle|#:xref:marker||", cats);
+            Assert.Contains("ConceptRelHeadingStyle|Concepts|ConceptRelItemStyle|#:xref:marker|<c\\>Dogs.fm|", cats);
             Assert.Contains("ConceptTermStyle|Felines|ConceptTextStyle|_Concept3:xref:marker||ConceptTermStyle|Pets|ConceptTextStyle|_Concept1:xref:marker|<c\\>Dogs.fm|ConceptTextStyle|_Concept2", cats);
             Assert.Contains("ListOfProxyStyle1|_ListOf1:xref:marker|<c\\>Dogs.fm|ListOfProxyStyle1|_ListOf2:xref:marker|", cats);
             Assert.Contains("GlossaryPageHeading|- B -|GlossaryPageTerm|Beagle|GlossaryPageDefinition|#:xref:marker|<c\\>Dogs.fm|GlossaryPageTerm|bulldog|GlossaryPageDefinition|A stout dog.|GlossaryPageHeading|- T -|",
@@ -58,6 +58,14 @@ namespace TELTATRO.Tests
             CatapultTocFile toc = (CatapultTocFile)typeof(FrameTargetCompiler).GetField("mFrameTocFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Compiler);
             Assert.Equal(new[] { "Dogs", "Beagles", "Poodles", "After" },
                 toc.Document.SelectNodes("//TocEntry[@SourceTag]").Cast<System.Xml.XmlElement>().Select(e => e.GetAttribute("Title")));
+        }
+
+        [Fact]
+        public void GlossaryDefinitionLinkedOutsideTheToc_IsKeptAndWarned()
+        {
+            JobRunner run = JobRunner.Build("joblists", "Generated");
+            Assert.Contains("GlossaryPageTerm|Axolotl|GlossaryPageDefinition|#:xref:marker|", Flow(run.Mif("Glossary.fm")));
+            Assert.Contains(run.Context.Warnings, w => w.ErrorID == 40035 && w.File.EndsWith("Edge.htm"));
         }
 
         [Theory]

@@ -12,6 +12,7 @@ namespace TELTATRO.Tests
     public class JobPagesTests
     {
         private static readonly Lazy<JobRunner> Bad = new Lazy<JobRunner>(() => JobRunner.Build("jobpages", "Bad"));
+        private static readonly Lazy<JobRunner> Layout = new Lazy<JobRunner>(() => JobRunner.Build("jobpages", "Layout"));
 
         [Fact]
         public void PageLayoutsTemplatePagesAndNumberingSetUpTheChapters()
@@ -74,6 +75,29 @@ namespace TELTATRO.Tests
         public void BadPageSetupsAndMisplacedVariablesAreWarned(int errorID)
         {
             Assert.Contains(errorID, Bad.Value.WarningIds());
+        }
+
+        [Fact]
+        public void ALaterChapterWithoutALayoutGetsTheProjectLayout()
+        {
+            Assert.Contains("<ShapeRect 25.4mm 260.35mm 165.1mm 12.7mm>", Layout.Value.Mif("Back.fm"));
+        }
+
+        [Fact]
+        public void PageTypeLeftInAnyCaseStartsOnALeftPage()
+        {
+            Assert.Contains("<DParity FirstLeft>", Layout.Value.Mif("Back.fm"));
+        }
+
+        [Theory]
+        [InlineData("Gone", 40015)]
+        [InlineData("GoneLayout", 40014)]
+        public void AMissingTemplatePageOrLayoutGivesTheDefaultPages(string target, int errorID)
+        {
+            JobRunner run = JobRunner.Build("jobpages", target);
+            Assert.Contains(errorID, run.WarningIds());
+            Assert.Contains("<DPageSize 8.5in 11in>", run.Mif("Intro.fm"));
+            Assert.Contains("`Welcome'", run.Mif("Intro.fm"));
         }
 
         private static int Count(string text, string part)
