@@ -78,6 +78,25 @@ namespace TELTATRO.Tests
             Assert.Contains(expected, sRun.Value.Mif("Tables.fm"));
         }
 
+        [Fact]
+        public void NestedBlocksAreIndentedButNotCellText()
+        {
+            foreach (string item in new[] { "30 pt>[^`]*`L1", "60 pt>[^`]*`L2", "90 pt>[^`]*`L3", "30 pt>[^`]*`Quote'" })
+            {
+                Assert.Matches("<PgfLIndent " + item, sRun.Value.Mif("Lists.fm"));
+            }
+            Assert.Contains("<TblLIndent 30pt>", sRun.Value.Mif("Tables.fm"));
+            Assert.DoesNotContain("<PgfLIndent 30 pt>", sRun.Value.Mif("Tables.fm"));
+        }
+
+        [Fact]
+        public void LoneHashLinksAreMalformedAndKeepTheirText()
+        {
+            Assert.Contains(40027, sRun.Value.WarningIds());
+            Assert.Contains(100019, sRun.Value.WarningIds());
+            Assert.Contains("<String `Top'>", sRun.Value.Mif("Tables.fm"));
+        }
+
         [Theory]
         [InlineData(100017)]
         [InlineData(100018)]

@@ -61,6 +61,13 @@ namespace TELTATRO.Tests
             Assert.Equal(5, sRun.Value.WarningIds().Count(id => id == 40030));
         }
 
+        [Fact]
+        public void BackslashesInTextAndVariablesAreEscaped()
+        {
+            Assert.Contains(@"<String `At C:\\temp\\new \\\\server '>", sRun.Value.Mif("Two.fm"));
+            Assert.Contains(@"<VariableDef `D:\\top'>", sRun.Value.Mif("Two.fm"));
+        }
+
         [Theory]
         [InlineData(40017, "Gone.htm")]
         [InlineData(40035, "One.htm#nowhere")]

@@ -712,14 +712,19 @@ namespace TELTATRO.CatapultCompilerKit
             return new CssInheritedStyle(new CssComputedStyle(box.Layout.Stylesheet.GetUncachedStyle(element, element, skip), true));
         }
 
-        /// <summary>The CSS margin-left of a style in points; 0 when unset.</summary>
+        /// <summary>
+        /// The left indent of a style in points: the CSS margin-left (0 when unset) of its element and
+        /// of the enclosing blocks up to the table cell that holds them.
+        /// </summary>
         protected float GetLeftMargin(IInheritedStyle style)
         {
+            CssComputedStyle parent = style.Style.Parent;
+            float outer = parent == null || style.Style.DisplayType == CssDisplayType.TableCell ? 0 : GetLeftMargin(new CssInheritedStyle(parent));
             string margin = style.Style.LookupString("margin-left");
             if (String.IsNullOrEmpty(margin))
-                return 0;
+                return outer;
             Value value = new Value(margin);
-            return value.IsNumber ? value.GetPointValue(style.WidthPixels, style.FontSizePoints) : 0;
+            return outer + (value.IsNumber ? value.GetPointValue(style.WidthPixels, style.FontSizePoints) : 0);
         }
 
         /// <summary>

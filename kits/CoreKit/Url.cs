@@ -65,7 +65,7 @@ namespace TELTATRO.CoreKit
 
         private void Parse(string text)
         {
-            if (string.IsNullOrWhiteSpace(text))
+            if (string.IsNullOrWhiteSpace(text) || text.Trim() == "#")
             {
                 mIsEmpty = true;
                 return;

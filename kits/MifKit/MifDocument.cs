@@ -124,8 +124,10 @@ namespace TELTATRO.MifKit
             return LookupEntry("VariableFormats", "VariableName", name);
         }
 
+        /// <summary>Adds a variable format; its VariableDef is text (a title, a variable's value), escaped on save.</summary>
         public void AddVariable(MifNode variableFormat)
         {
+            variableFormat.GetChildByTagName("VariableDef").ValueType = ValueType.UnicodeString;
             AddEntry("VariableFormats", "VariableName", variableFormat.GetChildStringValue("VariableName", null), variableFormat);
         }
 
@@ -451,7 +453,7 @@ namespace TELTATRO.MifKit
                 }
                 else
                 {
-                    AppendString(sb, node.Value ?? "", unicode);
+                    AppendString(sb, node.Value ?? "", unicode, node.ValueType == ValueType.String);
                 }
                 sb.Append('\'');
             }
@@ -470,15 +472,15 @@ namespace TELTATRO.MifKit
 
         /// <summary>
         /// Writes a string value. MIF escapes already in the text (\t, \>, \q, \Q, \\, \xNN ) pass
-        /// through; other specials are escaped; non-ASCII characters are written as they are in a
-        /// Unicode file, else as FrameMaker codes ('?' when the set lacks them).
+        /// through when passEscapes is set; other specials are escaped; non-ASCII characters are
+        /// written as they are in a Unicode file, else as FrameMaker codes ('?' when the set lacks them).
         /// </summary>
-        private static void AppendString(StringBuilder sb, string text, bool unicode)
+        private static void AppendString(StringBuilder sb, string text, bool unicode, bool passEscapes)
         {
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                int escape = c == '\\' ? EscapeLength(text, i) : 0;
+                int escape = c == '\\' && passEscapes ? EscapeLength(text, i) : 0;
                 if (escape > 0)
                 {
                     sb.Append(text, i, escape);

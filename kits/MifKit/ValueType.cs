@@ -1,8 +1,9 @@
 namespace TELTATRO.MifKit
 {
     /// <summary>
-    /// How the value of a <see cref="MifNode"/> is written. The string kinds are one kind under
-    /// several names: a `quoted' string whose special and non-ASCII characters are escaped on save.
+    /// How the value of a <see cref="MifNode"/> is written. The string kinds but UnicodeString are one
+    /// kind under several names: a `quoted' string whose special and non-ASCII characters are escaped
+    /// on save, the MIF escapes already in it kept.
     /// </summary>
     public enum ValueType
     {
@@ -14,7 +15,8 @@ namespace TELTATRO.MifKit
         PgfTag = String,
         TvString = String,
         Symbol = String,
-        UnicodeString = String,
+        /// <summary>A `quoted' string of plain text (topic text, variable values): a backslash too is escaped on save.</summary>
+        UnicodeString = 3,
         /// <summary>A `quoted' string that already holds its MIF escapes (symbol-font codes); written as it is.</summary>
         IgnoreEscapeSequences = 2
     }
