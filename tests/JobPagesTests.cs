@@ -17,7 +17,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void PageLayoutsTemplatePagesAndNumberingSetUpTheChapters()
         {
-            JobRunner layout = JobRunner.Build("jobpages", "Layout");
+            JobRunner layout = Layout.Value;
             string intro = layout.Mif("Intro.fm");
             Assert.Contains("<PageTag `Right'>", intro);
             Assert.DoesNotContain("<PageTag `First'>", intro);
@@ -43,7 +43,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void HeaderAndFooterFlowsGetRunningHeadingAndPageNumberVariables()
         {
-            JobRunner run = JobRunner.Build("jobpages", "Layout");
+            JobRunner run = Layout.Value;
             string reference = run.Mif("Ref.fm");
             Assert.Contains("<VariableName `Running H/F 1'>\n  <VariableDef `<$paratext[h1]\\>'>", reference);
             Assert.Contains("<VariableName `Running H/F 2'>\n  <VariableDef `Acme manual'>", reference);
