@@ -329,12 +329,13 @@ namespace TELTATRO.CatapultCompilerFrameKit
 											 - mPageRightMargin.GetPointValue()),
 										Unit.Pt);
 
-			// The header starts at the header margin, and its height is the whole top margin.
+			// The header starts at the header margin and ends at the top margin.
+			Value headerHeight = new Value((mPageTopMargin.GetPointValue() - mPageHeaderMargin.GetPointValue()), Unit.Pt);
 			string headerShapeRect = String.Format("{0} {1} {2} {3}",
 											mPageLeftMargin.ToString(),
 											mPageHeaderMargin.ToString(),
 											textWidth.ToString(),
-											mPageTopMargin.ToString());
+											headerHeight.ToString());
 			return headerShapeRect;
 		}
 
@@ -630,7 +631,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 						if ((footerProxy == null) || (box.UsedDisplayType != CssDisplayType.MDocFooterProxy)) {
 							// "even" and "odd" map to Left and Right so the value can be compared
 							// with the page key; a value of null or "all" matches every page.
-							string headerType = box.CachedStyle.Style.LookupString("mc-feader-type");
+							string headerType = box.CachedStyle.Style.LookupString("mc-header-type");
 							if (!string.IsNullOrEmpty(headerType)) {
 								headerType = headerType.ToLower();
 								if (headerType == "even")

@@ -124,7 +124,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
             }
             else if (align == CssTextAlign.Right)
             {
-                parent.AddValueChild("PgfAlignment", "Left");
+                parent.AddValueChild("PgfAlignment", "Right");
             }
             else if (align == CssTextAlign.End)
             {

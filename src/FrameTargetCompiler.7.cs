@@ -792,8 +792,6 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				return;
 			}
 
-			// The loaded image is not disposed in this method, so the file handle stays open until
-			// the image is finalized.
 			Image picture = null;
 			string sFilename = url.ToFileSystemPath();
 			try
@@ -828,6 +826,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				currentWidth = (int)(picture.Width / (picture.HorizontalResolution / zoom));
 				currentHeight = (int)(picture.Height / (picture.VerticalResolution / zoom));
 			}
+			picture.Dispose();
 
 			int leftMargin = (int)GetLeftMargin(style);
 			size = FitToPage(leftMargin, 0, currentWidth, currentHeight);

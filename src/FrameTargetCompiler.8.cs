@@ -104,10 +104,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				}
 				if ( nGoodLinks > 0 )
 				{
-					// Trims the trailing separator by a fixed two characters, which matches only
-					// the ", " default. A style-supplied separator of another length leaves stray
-					// characters or cuts into the last term.
-					seeAlsoString = seeAlsoString.Substring(0, seeAlsoString.Length - 2);
+					// Trims the trailing separator, whatever its length.
+					seeAlsoString = seeAlsoString.Substring(0, seeAlsoString.Length - referenceSeparator.Length);
 					// Builds "Term:See also X, Y[Term:zzz]". The bracketed "zzz" sort key puts
 					// this cross-reference after the term's own subentries in the generated index.
 					string str = String.Format("{0}:{1}[{0}:zzz]", strTerm, seeAlsoString);
@@ -164,7 +162,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				}
 				if (nGoodLinks > 0)
 				{
-					seeString = seeString.Substring(0, seeString.Length - 2);
+					seeString = seeString.Substring(0, seeString.Length - referenceSeparator.Length);
 					string str = String.Format("{0}:{1}[{0}:zzz]", strTerm, seeString);
 					if (mFrameVersionInfo.FileMajorPart < 8)
 						seeStrings.Add(MifCharCodeConverter.ToFrameMakerString(str));
@@ -214,8 +212,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				IndexEntry ie = base.KeywordsFile.AquireEntry(levels);
 			}
 
-			// One marker is created per 'K'-separated piece, but each marker receives the full
-			// term string rather than that piece.
+			// One marker is created per 'K'-separated piece, and each marker receives that piece.
 			foreach (string levels in new StringList(strTerms, 'K', false))
 			{
 				MifNode markerNode = this.mCurrentParaLine.Document.CreateNode("Marker");
@@ -225,9 +222,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				markerNode.AquireUnique();
 
 				if (mFrameVersionInfo.FileMajorPart < 8)
-					markerNode.AddChild("MText", MifCharCodeConverter.ToFrameMakerString(strTerms));
+					markerNode.AddChild("MText", MifCharCodeConverter.ToFrameMakerString(levels));
 				else
-					markerNode.AddChild("MText", strTerms, ValueType.UnicodeString);
+					markerNode.AddChild("MText", levels, ValueType.UnicodeString);
 			}
 		}
 

@@ -296,12 +296,11 @@ namespace TELTATRO.CatapultCompilerFrameKit
 					pgfTag = mRelationshipProxyChapter.CreateNode("PgfTag", styleName, MifKit.ValueType.String);
 
 					para.PrependChild(pgfTag);
-					parent.InsertChild(placeholderNode.ComputeChildIndex() + 1, para);
 
 					MifNode xrefMarker = null;
 					// When a URL has no existing XRef marker, the topic's start paragraph gets one
-					// and it is recorded for later use. URLs with neither are logged and dropped,
-					// and the insertion point stays where it was.
+					// and it is recorded for later use. URLs with neither are logged and dropped
+					// before their paragraph is inserted, and the insertion point stays where it was.
 					if(!mUrl2XRefMarkerMap.TryGetValue(url, out xrefMarker))
 					{
 						// use a topic start marker
@@ -324,6 +323,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 						}
 					}
 
+					parent.InsertChild(placeholderNode.ComputeChildIndex() + 1, para);
 					// create an xref for the text (url)
 					MifNode xrefNode = mCurrentParaLine.AddChild("XRef");
 					string identifier = GetTopicMarkerIdentifier(url);
@@ -558,7 +558,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 							// right after the placeholder, so the entries keep the order of the
 							// headings. The placeholder is removed only after this method returns,
 							// so the indexes stay valid while entries are added.
-							mMiniTocTextFlow.InsertChild(previousSibling.ComputeChildIndex() + 1, para);
+							mMiniTocHolder.Parent.InsertChild(previousSibling.ComputeChildIndex() + 1, para);
 
 							MifNode xrefNode = paraLine.AddChild("XRef");
 							xrefNode.AddChild("XRefName", mMiniTocXrefFormat);

@@ -17,6 +17,7 @@ namespace TELTATRO.Tests
             Assert.True(first.IndexOf("`Alpha head'") < first.IndexOf("`Beta head'"));
             Assert.Contains("<PgfTag `p_Note'>\n  <PgfLineSpacing Proportional>\n  <PgfAlignment Left>\n  <PgfFont\n   <FSize 12pt>\n   <FWeight `Regular'>\n   <FAngle `Italic'>", first);
             Assert.Contains("<PgfLIndent 12 pt>", first);
+            Assert.Contains("<PgfTag `h1'>\n  <PgfLineSpacing Proportional>\n  <PgfAlignment Right>", first);
             Assert.Contains("<FTag `Key'>\n  <FWeight `Bold'>\n  <FAngle `Italic'>\n  <FColor `Red'>", first);
             Assert.Contains("<FTag `Key'>\n   > # end of Font\n   <String `key'>", first);
             Assert.DoesNotContain("Alpha", run.Mif("Second.fm"));

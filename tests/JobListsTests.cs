@@ -34,11 +34,16 @@ namespace TELTATRO.Tests
             Assert.Contains("MiniTOC1|_MiniToc1:xref:marker||MiniTOC2|_MiniToc2:xref:marker||MiniTOC1|_MiniToc3:xref:marker||h2|_MiniToc1:xref:marker|Beagles",
                 Flow(run.Mif("Dogs.fm")));
             string cats = Flow(run.Mif("Cats.fm"));
-            Assert.Contains("ConceptRelHeadingStyle|Concepts|ConceptRelItemStyle|#:xref:marker|<c\\>Dogs.fm|", cats);
+            // Edge.htm, related but not in the TOC, is warned and leaves no empty item.
+            Assert.Contains("ConceptRelHeadingStyle|Concepts|ConceptRelItemStyle|#:xref:marker|<c\\>Dogs.fm|ConceptTermStyle|", cats);
+            Assert.Contains(40016, run.WarningIds());
+            // The mini-TOC proxy in a table cell gets its entry in that cell.
+            Assert.Contains("<XRefSrcText `_MiniToc4:xref:marker'>", run.Mif("Cats.fm").Split(new[] { "end of Tbls" }, System.StringSplitOptions.None)[0]);
             Assert.Contains("ConceptTermStyle|Felines|ConceptTextStyle|_Concept3:xref:marker||ConceptTermStyle|Pets|ConceptTextStyle|_Concept1:xref:marker|<c\\>Dogs.fm|ConceptTextStyle|_Concept2", cats);
             Assert.Contains("ListOfProxyStyle1|_ListOf1:xref:marker|<c\\>Dogs.fm|ListOfProxyStyle1|_ListOf2:xref:marker|", cats);
             Assert.Contains("GlossaryPageHeading|- B -|GlossaryPageTerm|Beagle|GlossaryPageDefinition|#:xref:marker|<c\\>Dogs.fm|GlossaryPageTerm|bulldog|GlossaryPageDefinition|A stout dog.|GlossaryPageHeading|- T -|",
                 Flow(run.Mif("Glossary.fm")));
+            // The index proxy's reference separator is '/', one character.
             string index = run.Mif("Index.fm");
             Assert.Contains("<MText `<$nopage\\>Hounds:See Animals:Dogs[Hounds:zzz];Animals:Dogs:See also Cats[Animals:Dogs:zzz]'>", index);
             Assert.Contains("<String `Symbols[\\\\ ];Numerics[0];A;B;C;", index);
