@@ -201,7 +201,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 		{
 			AssureChapter(box);
 			AssureParagraph(box);
-			XmlNode srcNode = ((ITextApiBox)box).SourceElement;
+			XmlNode srcNode = box.SourceElement;
 			string strTerms = srcNode.GetAttributeString("term", null);
 			if (String.IsNullOrEmpty(strTerms)) return;
 
@@ -357,13 +357,13 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			sb.Append(append);
 			sb.Append("[0];");
 
-			for (int i = (int)'A'; i <= (int)'Z'; i++)
+			for (int i = 'A'; i <= 'Z'; i++)
 			{
 				sb.Append(prefix);
 				sb.Append((char)i);
 				sb.Append(append);
 
-				if (i != (int)'Z')
+				if (i != 'Z')
 				{
 					sb.Append(';');
 				}
@@ -531,11 +531,11 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			this.SetAutoNumbering(mDummyPgf, style, false);
 
 			// use the value attribute if specified in the list item
-			if ((box as ITextApiBox).SourceElement.ParentNode != null && (box as ITextApiBox).SourceElement.ParentNode.Name == "ol")
+			if (box.SourceElement.ParentNode != null && box.SourceElement.ParentNode.Name == "ol")
 			{
 				// An explicit value attribute on an li under an ol restarts numbering there. -1
 				// means the attribute is absent.
-				int id = (box as ITextApiBox).SourceElement.GetAttributeInt("value", -1);
+				int id = box.SourceElement.GetAttributeInt("value", -1);
 				if (id != -1)
 				{
 					AddLocalNumFormat(mDummyPgf, id);

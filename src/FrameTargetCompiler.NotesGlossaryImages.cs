@@ -81,8 +81,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			mCurrentParaLine = mCurrentPara.AquireLastChildByTagName("ParaLine");
 
             // Wrap the footnote content in a footnote block element.
-			XmlNode wrapperDiv = XmlDocumentWrapper.CreateElement(((ITextApiBox)box).SourceElement.OwnerDocument, "TorbeTra:footnoteBlock");
-			XmlNode clone = ((ITextApiBox)box).SourceElement.CloneNode(true);
+			XmlNode wrapperDiv = XmlDocumentWrapper.CreateElement(box.SourceElement.OwnerDocument, "TorbeTra:footnoteBlock");
+			XmlNode clone = box.SourceElement.CloneNode(true);
 			ConditionApplyer.ApplyConditions(clone);
 			// A leading p inside the footnote is renamed to span, so the first text runs inline
 			// after the footnote number instead of starting a new paragraph.
@@ -333,7 +333,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 				// Only the inner text of the popup is kept, preceded by a space, so any markup
 				// inside the popup is lost.
-				string text = " " + ((ITextApiBox)box).SourceElement.InnerText;
+				string text = " " + box.SourceElement.InnerText;
 				mCurrentParaLine.AppendString(FixWhitespace(text));
 				return;
 			}
@@ -361,7 +361,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                         mPoppedStyle = false;
                     }
                 }
-                string text = " " + ((ITextApiBox)box).SourceElement.InnerText;
+                string text = " " + box.SourceElement.InnerText;
                 mCurrentParaLine.AppendString(FixWhitespace(text));
                 return;
             }
@@ -401,7 +401,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				}
 			}
 
-			string textStr = " " + ((ITextApiBox)box).SourceElement.InnerText;
+			string textStr = " " + box.SourceElement.InnerText;
 			mCurrentParaLine.AppendString(FixWhitespace(textStr));
 
 			mCurrentPara = oldPara;
@@ -890,7 +890,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			AssureChapter(box);
 			AssureParagraph(box);
 
-			string file = XmlNodeWrapper.GetAttributeString(((ITextApiBox)box).SourceElement, "src",
+			string file = XmlNodeWrapper.GetAttributeString(box.SourceElement, "src",
 					null, true, null, true);		// Keep all the text, even if we can't parse it.
 
 			if (string.IsNullOrEmpty(file))
@@ -903,7 +903,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			// names the source document.
 			if (!url.HasExtensionIn("jpeg;jpg;png;bmp;gif;tif;tiff;jpe;emf;wmf;eps;ps;svg;pdf"))
 			{
-				Url baseUri = new Url(((ITextApiBox)box).SourceElement.OwnerDocument.BaseURI, 
+				Url baseUri = new Url(box.SourceElement.OwnerDocument.BaseURI, 
 					UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
 				baseUri.Fragment = "";
 
@@ -924,7 +924,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				Image stockImage = box.Layout.SharedResourcesManager.GetImage(url);
 				if (stockImage == null)
 				{
-					Url baseUri = new Url(((ITextApiBox)box).SourceElement.OwnerDocument.BaseURI, 
+					Url baseUri = new Url(box.SourceElement.OwnerDocument.BaseURI, 
 						UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
 					baseUri.Fragment = "";
 

@@ -29,7 +29,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
       // The node built above is only used when no variable of this name exists yet.
       MifNode variable = mCurrentChapter.LookupVariable(varName);
-      if ((object)variable == null)
+      if (variable == null)
       {
         // The variable does not yet exist in the document - add it
         varFormat.AddChild("VariableDef", value);

@@ -271,12 +271,12 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				if( IsFMSymbol( icode ) )
 					this.OutputFMSymbol( icode );
 				else if( icode < 0x100 && icode > 0 )
-					mCurrentParaLine.AppendString( MifCharCodeConverter.ToFrameMakerString( new string( (char) text[i], 1 ) ) );
+					mCurrentParaLine.AppendString( MifCharCodeConverter.ToFrameMakerString( new string( text[i], 1 ) ) );
 				else
 				{
 					int gcode = MifCharCodeConverter.MapUnicode2FrameMaker( icode );
 					if( gcode == -1 || gcode == icode )
-						mCurrentParaLine.AppendString( new string( (char) text[i], 1 ) );
+						mCurrentParaLine.AppendString( new string( text[i], 1 ) );
 					else
 					{
 						mCurrentParaLine.AppendFont( "" ).AddChild( "FFamily", "Symbol" );
@@ -1043,7 +1043,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			// This is because the style has been redefined to be a block element, and it needs to be inline.
 
 			// So, we take the style, clone the element (to avoid damage), and pass that into the styling calculation.
-			XmlNode tempNode = ( (ITextApiBox) box ).SourceElement.CloneNode( false );
+			XmlNode tempNode = box.SourceElement.CloneNode( false );
 			tempNode = XmlNodeWrapper.ReplaceName( tempNode, "dummy" );
 			// The clone is renamed to "dummy" so the stylesheet resolves only its own attributes
 			// and local style, not the rules bound to the real element name; CloneNode(false)

@@ -76,7 +76,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     le.ErrorID = 40007;
                     le.Subsystem = mSubsystemUIString;
                     le.Message = LocalizedStrings.Get(61, "List of proxy will not be converted properly when it is the first item of a chapter. This proxy will be skipped. Try inserting text in the topic before the proxy.");
-                    le.File = ((CatapultFile)CurrentTopicSourceFile).SourceUrl.ToFileSystemPath();
+                    le.File = CurrentTopicSourceFile.SourceUrl.ToFileSystemPath();
                     LogWarning(le);
                     return;
                 }
@@ -97,7 +97,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     le.ErrorID = 40006;
                     le.Subsystem = mSubsystemUIString;
                     le.Message = LocalizedStrings.Get(62, "Concept proxy will not be converted properly when it is the first item of a chapter. This proxy will be skipped. Try inserting text in the topic before the proxy.");
-                    le.File = ((CatapultFile)CurrentTopicSourceFile).SourceUrl.ToFileSystemPath();
+                    le.File = CurrentTopicSourceFile.SourceUrl.ToFileSystemPath();
                     LogWarning(le);
                     return;
                 }
@@ -118,7 +118,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     le.ErrorID = 40005;
                     le.Subsystem = mSubsystemUIString;
                     le.Message = LocalizedStrings.Get(63, "Mini-TOC proxy will not be converted properly when it is the first item of a chapter. This proxy will be skipped. Try inserting text in the topic before the proxy.");
-                    le.File = ((CatapultFile)CurrentTopicSourceFile).SourceUrl.ToFileSystemPath();
+                    le.File = CurrentTopicSourceFile.SourceUrl.ToFileSystemPath();
                     LogWarning(le);
                     return;
                 }
@@ -488,7 +488,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 if ((mPendingAutoNumPosition == CssAutoNumberPosition.Run || mPendingAutoNumPosition == CssAutoNumberPosition.Tab))
                 {
                     if (mPendingAutoNumFont != null)
-                        this.mCurrentParaLine.AppendFont((string)mPendingAutoNumFont);
+                        this.mCurrentParaLine.AppendFont(mPendingAutoNumFont);
 
                     string autoNumberText = mPendingAutoNumFormat;
                     if (mPendingAutoNumPosition == CssAutoNumberPosition.Tab)
@@ -546,7 +546,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
             // Text directly inside a "pre" element keeps its line breaks. Each source line becomes
             // its own ParaLine, separated by a HardReturn, and no line is merged into running
             // text.
-            if ( ((BaseBox)box).ParentBox.SourceName == "pre")
+            if ( box.ParentBox.SourceName == "pre")
             {
                 // Puts a space after every newline before the split, so each line after the first
                 // starts with a space. For "a\nb" the lines are "a" and " b".
@@ -797,10 +797,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
             this.ProcessPendingAutoNumber();       
 
-            string fontName = AcquireFontName(((BaseBox)box).CachedStyle);
+            string fontName = AcquireFontName(box.CachedStyle);
             if (fontName != null)
             {
-                this.mCurrentParaLine.AppendFont((string)fontName);
+                this.mCurrentParaLine.AppendFont(fontName);
             }
 
 
@@ -868,7 +868,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
             }
             else if (name == "Title")
             {
-                XmlNode titleNode = XmlNodeWrapper.LookupDecendant(((BaseBox)box).Layout.BoxDocument.XmlDocument.DocumentElement, "title");
+                XmlNode titleNode = XmlNodeWrapper.LookupDecendant(box.Layout.BoxDocument.XmlDocument.DocumentElement, "title");
                 if (titleNode == null)
                     return;
 
@@ -919,7 +919,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 LogEntry le = new LogEntry();
                 le.ErrorID = 100006;
                 le.Subsystem = mSubsystemUIString;
-                le.File = ((BaseBox)box).Layout.BoxDocument.SourceUrl.ToFileSystemPath();
+                le.File = box.Layout.BoxDocument.SourceUrl.ToFileSystemPath();
                 le.Message = LocalizedStrings.Get(65, "Heading variables cannot be used outside of a header or footer in FrameMaker documents. Remove it or conditionalize it out of the topic.");
                 this.LogWarning(le);
             }
@@ -928,7 +928,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 LogEntry le = new LogEntry();
                 le.ErrorID = 40010;
                 le.Subsystem = mSubsystemUIString;
-                le.File = ((BaseBox)box).Layout.BoxDocument.SourceUrl.ToFileSystemPath();
+                le.File = box.Layout.BoxDocument.SourceUrl.ToFileSystemPath();
                 le.Message = LocalizedStrings.Get(66, "Heading.AnyLevel is not a supported variable in FrameMaker documents. Levels 1 through 6 should be used instead.");
                 this.LogWarning(le);
             }
@@ -948,7 +948,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     LogEntry le = new LogEntry();
                     le.ErrorID = 40009;
                     le.Subsystem = mSubsystemUIString;
-                    le.File = ((BaseBox)box).Layout.BoxDocument.SourceUrl.ToFileSystemPath();
+                    le.File = box.Layout.BoxDocument.SourceUrl.ToFileSystemPath();
                     le.Message = string.Format(LocalizedStrings.Get(67, "Heading.{0} is not supported in FrameMaker documents and will be removed from the output."), name);
                     this.LogWarning(le);
 
@@ -988,7 +988,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     LogEntry le = new LogEntry();
                     le.ErrorID = 100005;
                     le.Subsystem = mSubsystemUIString;
-                    le.File = ((BaseBox)box).Layout.BoxDocument.SourceUrl.ToFileSystemPath();
+                    le.File = box.Layout.BoxDocument.SourceUrl.ToFileSystemPath();
                     le.Message = LocalizedStrings.Get(38, "Running Headers and Footers cannot be used outside of a header or footer in FrameMaker documents. Remove it or conditionalize it out of the topic.");
 
                     this.LogWarning(le);
@@ -1003,8 +1003,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
             finalContent = null;
             if (def != null)
             {
-                def.OutputFile = ((BaseBox)box).Layout.BoxDocument.SourceUrl;
-                def.VariableNode = ((BaseBox)box).SourceNode;
+                def.OutputFile = box.Layout.BoxDocument.SourceUrl;
+                def.VariableNode = box.SourceNode;
 
                 finalContent = def.FormattedValue;
             }

@@ -160,7 +160,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 					continue;
 				}
 				
-				IUrl topicUrl = (IUrl)topicWithProxyUrl.ToPathOnly();
+				IUrl topicUrl = topicWithProxyUrl.ToPathOnly();
 				if(mTopic2ChapterMap.ContainsKey(topicUrl))
 				{
 					//
@@ -191,7 +191,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 								string placeholderTagName = "relationshipProxyHolder";
 								List<MifNode> relPlaceholders = CollectPlaceholders(mRelationshipProxyChapter, placeholderTagName);
 
-								string xsnid = XmlNodeWrapper.GetAttributeString(((ITextApiBox)proxyBox).SourceElement, placeholderTagName, null, true, null, true);
+								string xsnid = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
 								foreach(MifNode placeholderNode in relPlaceholders)
 								{
 									if(placeholderNode.Value == xsnid )
@@ -355,7 +355,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			foreach(IUrl proxyTopicUrl in TopicsWithMiniTocProxies.Values)
 			{
 				
-				IUrl topicUrl = (IUrl)proxyTopicUrl.ToPathOnly();
+				IUrl topicUrl = proxyTopicUrl.ToPathOnly();
 				if(mTopic2ChapterMap.ContainsKey(topicUrl))
 				{
 					//
@@ -451,7 +451,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 							// A placeholder is matched to its proxy box through the placeholder
 							// attribute on the source element, and only the first placeholder with
 							// that value is used.
-							string xsnid = XmlNodeWrapper.GetAttributeString(((ITextApiBox)proxyBox).SourceElement, placeholderTagName, null, true, null, true);
+							string xsnid = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
 							foreach(MifNode placeholderNode in miniTocPlaceholders)
 							{
 								if(placeholderNode.Value == xsnid )
@@ -616,7 +616,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			foreach(IUrl proxyTopicUrl in TopicsWithListOfProxies.Values)
 			{
 				// make sure the chapter really exists on the document
-				IUrl topicUrl = (IUrl)proxyTopicUrl.ToPathOnly();
+				IUrl topicUrl = proxyTopicUrl.ToPathOnly();
 				if(mTopic2ChapterMap.ContainsKey(topicUrl))
 				{
 					//
@@ -731,7 +731,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 										}
 									}
 
-									string xsnid = XmlNodeWrapper.GetAttributeString(((ITextApiBox)proxyBox).SourceElement, placeholderTagName, null, true, null, true);
+									string xsnid = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
 									foreach(MifNode placeholderNode in listOfPlaceholders)
 									{
 										if(placeholderNode.Value == xsnid )
