@@ -69,9 +69,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			// The marker goes into the last line of the first paragraph of the current text flow.
 			// That flow must already hold content when this runs, because both the paragraph and
 			// the line are created on demand if absent.
-			MifNode cond = mCurrentTextFlow.AquireFirstChildByTagName("Para").AquireLastChildByTagName("ParaLine");
-			var markerNode = cond.Document.CreateNode("Marker");
-			cond.PrependChild(markerNode);
+			MifNode paraLine = mCurrentTextFlow.AquireFirstChildByTagName("Para").AquireLastChildByTagName("ParaLine");
+			var markerNode = paraLine.Document.CreateNode("Marker");
+			paraLine.PrependChild(markerNode);
 			markerNode.AddChild("MType", 2);
 			markerNode.AddChild("MTypeName", "Index");
 			markerNode.AquireUnique();
@@ -283,27 +283,27 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 			for ( int i = 1; i <= 9; i++ )
 			{
-				XmlNodeCreator sle = new XmlNodeCreator("p");
-				sle.SetAttribute("class", String.Format("Index{0}", i));
-				CssInheritedStyle style1 = new CssInheritedStyle(new CssComputedStyle(box.Layout.Stylesheet.GetUncachedStyle(sle.Node, sle.Node, CssSkipLocalStyle.None), true));
+				XmlNodeCreator levelCreator = new XmlNodeCreator("p");
+				levelCreator.SetAttribute("class", String.Format("Index{0}", i));
+				CssInheritedStyle levelStyle = new CssInheritedStyle(new CssComputedStyle(box.Layout.Stylesheet.GetUncachedStyle(levelCreator.Node, levelCreator.Node, CssSkipLocalStyle.None), true));
 
-				AddPgfFormat(style1, String.Format("Level{0}IX", i), true);
+				AddPgfFormat(levelStyle, String.Format("Level{0}IX", i), true);
 				if (i == 1)
 				{
-					AddFont(style1, "indexpgnum");
-					AddPgfFormat(style1, "SeparatorsIX", true);
-					AddPgfFormat(style1, "IndexIX", true);
+					AddFont(levelStyle, "indexpgnum");
+					AddPgfFormat(levelStyle, "SeparatorsIX", true);
+					AddPgfFormat(levelStyle, "IndexIX", true);
 				}
 			}
 
 			string format = null;
-			XmlNodeCreator sle2 = new XmlNodeCreator("p");
-			sle2.SetAttribute("class", "IndexHeading");
-			CssInheritedStyle style2 = new CssInheritedStyle(new CssComputedStyle(box.Layout.Stylesheet.GetUncachedStyle(sle2.Node, sle2.Node, CssSkipLocalStyle.None), true));
-			AddPgfFormat(style2, "GroupTitlesIX", true);
+			XmlNodeCreator headingCreator = new XmlNodeCreator("p");
+			headingCreator.SetAttribute("class", "IndexHeading");
+			CssInheritedStyle headingStyle = new CssInheritedStyle(new CssComputedStyle(box.Layout.Stylesheet.GetUncachedStyle(headingCreator.Node, headingCreator.Node, CssSkipLocalStyle.None), true));
+			AddPgfFormat(headingStyle, "GroupTitlesIX", true);
 			// Braces are stripped so a format such as "{A}." becomes "A.". BuildGroupTitles then
 			// splits it at the 'A'.
-			format = style2.Style.LookupString("mc-heading-format");
+			format = headingStyle.Style.LookupString("mc-heading-format");
 			format = format.Replace("{", string.Empty);
 			format = format.Replace("}", string.Empty);
 
@@ -374,9 +374,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 		protected MifDocument FindChapter(IUrl url)
 		{
-			foreach (MifDocument book in this.mChapters)
+			foreach (MifDocument chapter in this.mChapters)
 			{
-				if (book.SourceUrl.Equals(url) == true) return book;
+				if (chapter.SourceUrl.Equals(url) == true) return chapter;
 			}
 			return null;
 		}
@@ -802,13 +802,13 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				TableCellBlockBox cellBox = rowBox.Table.FindCellAt(rowBox.RowIndex, col);
 				if (cellBox != null)
 				{
-					MifNode xtra = null;
+					MifNode columnCondition = null;
 					if (cellBox.TableColumn.LocalConditions != null && cellBox.TableColumn.LocalConditions.Count > 0)
 					{
-						xtra = CreateConditionNodeForStringList(cellBox.TableColumn.LocalConditions);
-						if (xtra != null)
+						columnCondition = CreateConditionNodeForStringList(cellBox.TableColumn.LocalConditions);
+						if (columnCondition != null)
 						{
-							PushConditionStack(xtra);
+							PushConditionStack(columnCondition);
 						}
 					}
 
@@ -835,9 +835,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 					// A column condition is popped before cell padding and closing, so it applies
 					// only to the cell's content.
-					if (xtra != null)
+					if (columnCondition != null)
 					{
-						PopConditionStack(xtra, true);
+						PopConditionStack(columnCondition, true);
 					}
 
 					SetCellPadding(cellContent, cellBox);
@@ -895,9 +895,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			}
 
 			// aah, look in the style information for a hint at alignment
-			string sss = n.GetAttributeString("style", null);
+			string styleAttribute = n.GetAttributeString("style", null);
 			CssRulesetItem rulesetItem = new CssRulesetItem();
-			rulesetItem.Parse(sss);
+			rulesetItem.Parse(styleAttribute);
 			bool autoLeft = false;
 			bool autoRight = false;
 			// Centering through auto margins: both auto gives Center, auto on the left only gives

@@ -41,8 +41,8 @@ using ValueType = TELTATRO.MifKit.ValueType;
 			AssureParagraph (box);
 			ApplyConditions (mCurrentPara);
 
-			XmlNode xExp = box.SourceElement;
-			string target = XmlNodeWrapper.GetAttributeString (xExp, "target", null, true, null, true);
+			XmlNode element = box.SourceElement;
+			string target = XmlNodeWrapper.GetAttributeString (element, "target", null, true, null, true);
 			// A popup target emits only the link's content as plain text, with no XRef around it.
 			if (!String.IsNullOrEmpty (target) && (target == "_popup"))
 			{
@@ -50,7 +50,7 @@ using ValueType = TELTATRO.MifKit.ValueType;
 				return;
 			}
 
-			string href = XmlNodeWrapper.GetAttributeString (xExp, "href", null, true, null, true);
+			string href = XmlNodeWrapper.GetAttributeString (element, "href", null, true, null, true);
 			if (String.IsNullOrEmpty (href))
 			{
 				return;
@@ -464,13 +464,13 @@ using ValueType = TELTATRO.MifKit.ValueType;
 			}
 			// Terms are sorted once, so every concept list shows the same order.
 			mConceptTerms.Sort ();
-			foreach (IUrl ua in TopicsWithConceptsProxies.Values)
+			foreach (IUrl proxyTopicUrl in TopicsWithConceptsProxies.Values)
 			{
 				// Only topics that became a chapter are processed. The box layout is rebuilt from
 				// the processed copy of the topic, not the source.
-				if (mTopic2ChapterMap.ContainsKey (ua.ToPathOnly ()))
+				if (mTopic2ChapterMap.ContainsKey (proxyTopicUrl.ToPathOnly ()))
 				{
-					IUrl copiedTopic = ProcessedTopicCopies [ua.ToPathOnly ()];
+					IUrl copiedTopic = ProcessedTopicCopies [proxyTopicUrl.ToPathOnly ()];
 
 					XmlDocument xDocument = new XmlDocument ();
 					xDocument.Load (copiedTopic.ToFileSystemPath ());
@@ -491,7 +491,7 @@ using ValueType = TELTATRO.MifKit.ValueType;
 							mConceptTextPgfName = "ConceptTextStyle";
 							AddPgfFormat (mConceptContextStyle, mConceptTextPgfName, true);
 
-							mConceptProxyChapter = mTopic2ChapterMap [ua.ToPathOnly ()];
+							mConceptProxyChapter = mTopic2ChapterMap [proxyTopicUrl.ToPathOnly ()];
 
 							mConceptXrefFormat = "conceptXrefFormat";
 							AssureXrefFormat (mConceptProxyChapter, mConceptXrefFormat);
@@ -527,9 +527,9 @@ using ValueType = TELTATRO.MifKit.ValueType;
 			for (int i = 0; i < mConceptTerms.Count; ++i)
 			{
 				string strCurrKey = mConceptTerms [i];
-				List<MifNode> topicLanks;
+				List<MifNode> topicLinks;
 				// A term with no bookmarks gets no paragraph.
-				if (mConcept2BookmarkMap.TryGetValue (strCurrKey, out topicLanks))
+				if (mConcept2BookmarkMap.TryGetValue (strCurrKey, out topicLinks))
 				{
 
 					//generate concept term markup (highest in hierarchy)
@@ -559,7 +559,7 @@ using ValueType = TELTATRO.MifKit.ValueType;
 					prevNode = conTermNode;
 
 					//generate properly indent bookmark markup
-					foreach (MifNode currNode in topicLanks)
+					foreach (MifNode currNode in topicLinks)
 					{
 						// The bookmark name is the text before the first ':' in the marker's MText
 						// value.
@@ -652,8 +652,8 @@ using ValueType = TELTATRO.MifKit.ValueType;
 			MifNode cndCatalog = mBook.AquireConditionCatalog ();
 			targetDoc.ReplaceConditionCatalog (cndCatalog.CloneNode (targetDoc));
 
-			MifNode pgfFmtCatalog = mBook.AquireFontCatalog ();
-			targetDoc.ReplaceFontCatalog (pgfFmtCatalog.CloneNode (targetDoc));
+			MifNode fontCatalog = mBook.AquireFontCatalog ();
+			targetDoc.ReplaceFontCatalog (fontCatalog.CloneNode (targetDoc));
 
 			MifNode pgfCatalog = mBook.AquirePgfCatalog ();
 			targetDoc.ReplacePgfCatalog (pgfCatalog.CloneNode (targetDoc));

@@ -750,10 +750,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			// First, look for user-specified width and height.
 			if (style.UserWidth != null && style.UserHeight != null)
 			{
-				int width2 = (int)style.UserWidth.GetPixelValue();
-				int height2 = (int)style.UserHeight.GetPixelValue();
-				int leftMargin2 = (int)GetLeftMargin(style);
-				size = FitToPage(leftMargin2, 0, width2, height2);
+				int width = (int)style.UserWidth.GetPixelValue();
+				int height = (int)style.UserHeight.GetPixelValue();
+				int leftMargin = (int)GetLeftMargin(style);
+				size = FitToPage(leftMargin, 0, width, height);
 				return;
 			}
 
@@ -1052,11 +1052,11 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			// Any float other than "none" makes the frame run into the paragraph, aligned by the
 			// capitalized float value, for example "left" becomes "Left". Without a float the
 			// frame is anchored inline.
-			string float2 = box.CachedStyle.Style.LookupString("float");
-			if (!string.IsNullOrEmpty(float2) && float2 != "none")
+			string floatValue = box.CachedStyle.Style.LookupString("float");
+			if (!string.IsNullOrEmpty(floatValue) && floatValue != "none")
 			{
 				frame.AddValueChild("FrameType", "RunIntoParagraph");
-				frame.AddValueChild("AnchorAlign", StringHelpers.Capitalize(float2));
+				frame.AddValueChild("AnchorAlign", StringHelpers.Capitalize(floatValue));
 			}
 			else
 			{

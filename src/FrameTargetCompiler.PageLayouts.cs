@@ -204,9 +204,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 			int bodyTextRectId = mNextId++;
 			AddTextRect(firstPageSize, bodyPageNode, bodyTextRectId);
-			MifNode bodyFlowPara = AddTextFlow(bodyTextRectId, true, false);
-			mTextFlowStack.Push(bodyFlowPara);
-			mCurrentTextFlow = bodyFlowPara;
+			MifNode bodyTextFlow = AddTextFlow(bodyTextRectId, true, false);
+			mTextFlowStack.Push(bodyTextFlow);
+			mCurrentTextFlow = bodyTextFlow;
 			mPendingTextRectId = bodyTextRectId.ToString();
 
 			if (foundRightPage && foundLeftPage)
@@ -497,9 +497,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			shapeRight.SetChildValue("TRNumColumns", numCols);
 
 			MifNode shapeLeft = null;
-			MifNode leftMasterDoc = mCurrentChapter.LookupPageByPageType("LeftMasterPage", "Left");
-			if (leftMasterDoc != null) {
-				shapeLeft = leftMasterDoc.AquireChildByTagName("TextRect", true);
+			MifNode leftMaster = mCurrentChapter.LookupPageByPageType("LeftMasterPage", "Left");
+			if (leftMaster != null) {
+				shapeLeft = leftMaster.AquireChildByTagName("TextRect", true);
 				shapeLeft.SetChildValue("TRNumColumns", numCols);
 			}
 
@@ -590,7 +590,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			int bodyTextRectID = bodyTextRect.GetChildIntValue("ID", -1);
 			mPendingTextRectId = bodyTextRectID.ToString();
 
-			if (leftMasterDoc != null)
+			if (leftMaster != null)
 				mCurrentChapter.SetDocumentBool("DTwoSides", true);
 			else
 				mCurrentChapter.SetDocumentBool("DTwoSides", false);

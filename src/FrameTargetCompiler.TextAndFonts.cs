@@ -563,35 +563,35 @@ namespace TELTATRO.CatapultCompilerFrameKit
 		protected string FindEqualColor( MifNode color )
 		{
 			// To ensure we find a match, we need to take out the names!
-			foreach( MifNode fl in this.mBook.AquireColorCatalog().ChildNodes )
+			foreach( MifNode otherColor in this.mBook.AquireColorCatalog().ChildNodes )
 			{
 				// Both ColorTag nodes are detached so that only the colour values are compared;
 				// they are put back at the front afterwards, and the catalog entry's
 				// ColorAttribute children are moved to the end, so the catalog order changes but
 				// not its content.
 				MifNode nodeSourceColor1 = color.GetChildByTagName( "ColorTag" );
-				MifNode nodeSourceColor2 = fl.GetChildByTagName( "ColorTag" );
+				MifNode nodeSourceColor2 = otherColor.GetChildByTagName( "ColorTag" );
 
 				color.RemoveChild( nodeSourceColor1 );
-				fl.RemoveChild( nodeSourceColor2 );
+				otherColor.RemoveChild( nodeSourceColor2 );
 
-				List<MifNode> aeoAttributes = new List<MifNode>();
-				fl.CollectChildNodesByTagName( "ColorAttribute", aeoAttributes );
-				if( aeoAttributes.Count > 0 )
-					fl.RemoveChildNodesByTagName( "ColorAttribute" );
+				List<MifNode> colorAttributes = new List<MifNode>();
+				otherColor.CollectChildNodesByTagName( "ColorAttribute", colorAttributes );
+				if( colorAttributes.Count > 0 )
+					otherColor.RemoveChildNodesByTagName( "ColorAttribute" );
 
 				// EqualSource runs with the names removed; returning before re-attaching would
 				// leave the catalog colour without a tag, so the result is kept until both nodes
 				// are restored.
-				bool boResult = color.EqualSource( fl );
+				bool boResult = color.EqualSource( otherColor );
 
 				color.PrependChild( nodeSourceColor1 );
-				fl.PrependChild( nodeSourceColor2 );
+				otherColor.PrependChild( nodeSourceColor2 );
 
-				if( aeoAttributes.Count > 0 )
+				if( colorAttributes.Count > 0 )
 				{
-					foreach( MifNode v in aeoAttributes )
-						fl.AddChild( v );
+					foreach( MifNode v in colorAttributes )
+						otherColor.AddChild( v );
 				}
 
 				// nodeSourceColor2 has already been re-attached, so the returned value is the
@@ -706,26 +706,26 @@ namespace TELTATRO.CatapultCompilerFrameKit
 		protected string FindEqualFont( MifNode font )
 		{
 			// To ensure we find a match, we need to take out the names!
-			foreach( MifNode mn in this.mBook.AquireFontCatalog().ChildNodes )
+			foreach( MifNode otherFont in this.mBook.AquireFontCatalog().ChildNodes )
 			{
 				// Do not try to equal where the lengths of the child nodes do not match. This avoids
 				// a problem wehre we bind to the data of a font that is a sub-font of another font, thereby
 				// giving us a false font match.
-				if( font.ChildNodes.Count == mn.ChildNodes.Count )
+				if( font.ChildNodes.Count == otherFont.ChildNodes.Count )
 				{
 					// Take the font names out of the comparison.
 					MifNode nodeSourceFont1 = font.GetChildByTagName( "FTag" );
-					MifNode nodeSourceFont2 = mn.GetChildByTagName( "FTag" );
+					MifNode nodeSourceFont2 = otherFont.GetChildByTagName( "FTag" );
 
 					font.RemoveChild( nodeSourceFont1 );
-					mn.RemoveChild( nodeSourceFont2 );
+					otherFont.RemoveChild( nodeSourceFont2 );
 
-					bool b = font.EqualSource( mn );
+					bool b = font.EqualSource( otherFont );
 
 					// Tags are restored before returning so neither the candidate nor the catalog
 					// font stays without its FTag.
 					font.PrependChild( nodeSourceFont1 );
-					mn.PrependChild( nodeSourceFont2 );
+					otherFont.PrependChild( nodeSourceFont2 );
 
 					if( b )
 						return nodeSourceFont2.Value;
@@ -746,9 +746,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 		protected void SetColor( MifNode parent, Color color )
 		{
-			string ac = AcquireColorName( color );
-			if( ac != null )
-				parent.AddChild( "FColor", ac );
+			string colorTag = AcquireColorName( color );
+			if( colorTag != null )
+				parent.AddChild( "FColor", colorTag );
 		}
 
 		protected void SetFont( MifNode parent, IInheritedStyle style, bool allowLocalOverride )
@@ -1029,9 +1029,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				Value valLeft = new Value( pgf.GetChildStringValue( "PgfLIndent", null ) );
 				pgf.SetChildStringValue( "PgfFIndent", valLeft.ToString() );
 
-				MifNode rid = pgf.GetChildByTagName( "PgfNumTabs" );
-				if( rid != null )
-					rid.Parent.RemoveChild( rid );
+				MifNode numTabs = pgf.GetChildByTagName( "PgfNumTabs" );
+				if( numTabs != null )
+					numTabs.Parent.RemoveChild( numTabs );
 			}
 
 			this.mBook.AddPgf( pgfName, pgf );

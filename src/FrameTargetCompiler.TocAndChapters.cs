@@ -370,12 +370,12 @@ namespace TELTATRO.CatapultCompilerFrameKit
                             GenerateFullToc(node);
                             bool shouldProcess = true; // only process if this topic is not already processed
                             string key;
-                            bool tryGetValue = mProcessedTopics.TryGetValue(sourceUrl.PlainPath, out key);
+                            bool alreadyProcessed = mProcessedTopics.TryGetValue(sourceUrl.PlainPath, out key);
                             // A repeated topic without a fragment is exported again and only a
                             // message is logged. A repeated link that has a fragment is skipped.
-                            if (tryGetValue)
+                            if (alreadyProcessed)
                             {
-                                tryGetValue = true;
+                                alreadyProcessed = true;
                                 if (String.IsNullOrEmpty(sourceUrl.Fragment))
                                 {
                                     string message = LocalizedStrings.Get(27, "Topic was included in the Flare TOC more than once. The content will still be exported to the output more than once.");
@@ -413,7 +413,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
                                 // Data is cached only the first time a path is seen, even when a
                                 // duplicate is exported again.
-                                if (!tryGetValue)
+                                if (!alreadyProcessed)
                                 {
                                     CacheListOfData(topic.XmlRoot, origUrl.ToPathOnly());
                                 }
@@ -435,11 +435,11 @@ namespace TELTATRO.CatapultCompilerFrameKit
             ScanTocEntryChildNodes(node, depth);
         }
 
-        protected void ScanTocEntryChildNodes(XmlNode book, int depth)
+        protected void ScanTocEntryChildNodes(XmlNode parent, int depth)
         {
             // Children sit one level deeper than their parent entry.
             depth++;
-            foreach (XmlNode node in book.ChildNodes)
+            foreach (XmlNode node in parent.ChildNodes)
             {
                 if (node is XmlElement)
                 {
@@ -564,9 +564,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
             ProcessTocEntryChildNodes(node, depth + 1);
         }
 
-        protected void ProcessTocEntryChildNodes(XmlNode book, int depth)
+        protected void ProcessTocEntryChildNodes(XmlNode parent, int depth)
         {
-            foreach (XmlNode node in book.ChildNodes)
+            foreach (XmlNode node in parent.ChildNodes)
             {
                 if (node is XmlElement)
                 {

@@ -197,11 +197,11 @@ namespace TELTATRO.CatapultCompilerFrameKit
             {
                 if (box.UsedDisplayType == CssDisplayType.Topic)
                 {
-                    MifNode scNode = ProcessBoxConditions(box);
+                    MifNode cond = ProcessBoxConditions(box);
                     this.ProcessPopupBody(box);
 
-                    if (scNode != null)
-                        PopConditionStack(scNode, true);
+                    if (cond != null)
+                        PopConditionStack(cond, true);
 
                     return;
                 }
@@ -247,18 +247,18 @@ namespace TELTATRO.CatapultCompilerFrameKit
                     return;
                 }
 
-                MifNode scNode = ProcessBoxConditions(box);
+                MifNode cond = ProcessBoxConditions(box);
 
                 
 
                 if (box.IsConsideredList)
                 {
-                    ProcessList(box, scNode);
+                    ProcessList(box, cond);
                     return;
                 }
                 else if (box.UsedDisplayType == CssDisplayType.ListItem)
                 {
-                    ProcessListItem(box, scNode);
+                    ProcessListItem(box, cond);
                     return;
                 }
                 else if (box.UsedDisplayType == CssDisplayType.Proxy)
@@ -287,8 +287,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 this.ProcessTopicLayoutChildNodes(box);
 
 
-                if (scNode != null)
-                    this.PopConditionStack(scNode, false);
+                if (cond != null)
+                    this.PopConditionStack(cond, false);
 
             }
             else if (box is TableOuterBox)
@@ -323,7 +323,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 {
                     this.AssureChapter(box);      
 
-                    MifNode scNode = ProcessBoxConditions(box);
+                    MifNode cond = ProcessBoxConditions(box);
 
 
 
@@ -356,8 +356,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
                         mPoppedStyle = true;
                     }
 
-                    if (scNode != null)
-                        this.PopConditionStack(scNode, true);
+                    if (cond != null)
+                        this.PopConditionStack(cond, true);
                 }
 
             }
@@ -371,7 +371,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
         protected void ProcessBoxesWithConditions(IBox box)
         {
             this.AssureChapter(box);
-            MifNode scNode = ProcessBoxConditions(box);
+            MifNode cond = ProcessBoxConditions(box);
 
             if (box.UsedDisplayType == CssDisplayType.Image)
             {
@@ -390,8 +390,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 this.ProcessCrossReference(box as SpanBox);
             }
 
-            if (scNode != null)
-                this.PopConditionStack(scNode, true);
+            if (cond != null)
+                this.PopConditionStack(cond, true);
         }
 
         protected void ProcessBoxesWithoutConditions(IBox box)
@@ -440,18 +440,18 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 
 
-            MifNode maker =  mCurrentParaLine.Document.CreateNode("Marker");
+            MifNode marker =  mCurrentParaLine.Document.CreateNode("Marker");
            
 
             // The marker is put before the line's existing content, so the destination points at
             // the start of the paragraph. MType 8 with "newlink <name>" makes it a link target,
             // and PgfReferenced marks the paragraph as one that is referred to.
-            mCurrentParaLine.PrependChild(maker);
+            mCurrentParaLine.PrependChild(marker);
 
-            maker.AquireUnique();
+            marker.AquireUnique();
 
-            maker.AddChild("MType", 8);
-            maker.AddChild("MText", "newlink " + dest);
+            marker.AddChild("MType", 8);
+            marker.AddChild("MText", "newlink " + dest);
 
 
             mCurrentPara.SetChildValue("PgfReferenced", true);
@@ -517,7 +517,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			this.AssureChapter(box);
 			this.AssureParagraph(box);
 
-            MifNode scNode = ProcessBoxConditions( box);
+            MifNode cond = ProcessBoxConditions( box);
             
             this.ApplyConditions(mCurrentPara);
             
@@ -607,8 +607,8 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 this.OutputFrameText(finalContent);
             }
 
-            if (scNode != null)
-                this.PopConditionStack(scNode, true);
+            if (cond != null)
+                this.PopConditionStack(cond, true);
 		}
 
 
@@ -804,14 +804,14 @@ namespace TELTATRO.CatapultCompilerFrameKit
             }
 
 
-            string @name = XmlNodeWrapper.GetAttributeString(box.SourceElement, "name", null, true, null, true);
-            string @set;
-            if (@name != null)
+            string name = XmlNodeWrapper.GetAttributeString(box.SourceElement, "name", null, true, null, true);
+            string set;
+            if (name != null)
             {
                 // Variable names take the form "Set.Name". The System and Heading sets map to
                 // FrameMaker built-in or running variables, and every other set is treated as
                 // user-defined.
-                VariableFormatter.SplitLongVariable(@name, out set, out @name);
+                VariableFormatter.SplitLongVariable(name, out set, out name);
                 if (set == "System")
                 {
                     this.ProcessSystemVariables(box, name);

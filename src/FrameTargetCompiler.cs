@@ -191,10 +191,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
 								string placeholderTagName = "relationshipProxyHolder";
 								List<MifNode> relPlaceholders = CollectPlaceholders(mRelationshipProxyChapter, placeholderTagName);
 
-								string xsnid = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
+								string placeholderId = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
 								foreach(MifNode placeholderNode in relPlaceholders)
 								{
-									if(placeholderNode.Value == xsnid )
+									if(placeholderNode.Value == placeholderId )
 									{
 										// GenerateRelationshipsMarkup reads the holder from this
 										// field, so it must be set before the call. The holder is
@@ -451,10 +451,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
 							// A placeholder is matched to its proxy box through the placeholder
 							// attribute on the source element, and only the first placeholder with
 							// that value is used.
-							string xsnid = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
+							string placeholderId = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
 							foreach(MifNode placeholderNode in miniTocPlaceholders)
 							{
-								if(placeholderNode.Value == xsnid )
+								if(placeholderNode.Value == placeholderId )
 								{
 									mMiniTocHolder = placeholderNode;
 									// When no preceding heading is found, the start depth stays 1
@@ -731,10 +731,10 @@ namespace TELTATRO.CatapultCompilerFrameKit
 										}
 									}
 
-									string xsnid = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
+									string placeholderId = XmlNodeWrapper.GetAttributeString(proxyBox.SourceElement, placeholderTagName, null, true, null, true);
 									foreach(MifNode placeholderNode in listOfPlaceholders)
 									{
-										if(placeholderNode.Value == xsnid )
+										if(placeholderNode.Value == placeholderId )
 										{
 											mListOfParaHolder = placeholderNode;
 											bool foundMatchingStyle = false;
@@ -975,12 +975,12 @@ namespace TELTATRO.CatapultCompilerFrameKit
 		{
 			Rectangle frameViewRectangle = frame.GetViewRectangle();
 
-			Value ytstr = new Value(String.Format("{0} px", frameViewRectangle.Top)).ToUnit(Unit.Point);
-			Value xlstr = new Value(String.Format("{0} px", frameViewRectangle.Left)).ToUnit(Unit.Point);
+			Value top = new Value(String.Format("{0} px", frameViewRectangle.Top)).ToUnit(Unit.Point);
+			Value left = new Value(String.Format("{0} px", frameViewRectangle.Left)).ToUnit(Unit.Point);
 			Value width = new Value(String.Format("{0} px", frameViewRectangle.Width)).ToUnit(Unit.Point);
 			Value height = new Value(String.Format("{0} px", frameViewRectangle.Height)).ToUnit(Unit.Point);
 			// The result is ordered left, top, width, height, all in points.
-			return string.Format("{0} {1} {2} {3}", xlstr.ToString(), ytstr.ToString(),
+			return string.Format("{0} {1} {2} {3}", left.ToString(), top.ToString(),
 				width.ToString(),	height.ToString());
 		}
 	}
