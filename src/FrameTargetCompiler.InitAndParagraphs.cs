@@ -730,7 +730,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
             MifNode markerNode = line.Document.CreateNode("Marker");
             line.PrependChild(markerNode);
 
-            markerNode.AddChild("MType", 8); // hypertext marker
+            markerNode.AddChild("MType", (int)MifMarkerType.Hypertext);
             markerNode.AddChild("MTypeName", "Hypertext");
 
             MifNode textNode = markerNode.AddChild("MText", "newlink " + markerText); // construct target 
@@ -757,7 +757,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
             MifNode markerNode = line.Document.CreateNode("Marker");
             line.PrependChild(markerNode);
 
-            markerNode.AddChild("MType", 9); // crossreference marker
+            markerNode.AddChild("MType", (int)MifMarkerType.CrossRef);
             MifNode textNode = markerNode.AddChild("MText", markerText
                 + ":xref:marker"); // #nnn -> nnn:xref:marker
             markerNode.AquireUnique(); // remove contents so that we can check for dupes

@@ -450,7 +450,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
             marker.AquireUnique();
 
-            marker.AddChild("MType", 8);
+            marker.AddChild("MType", (int)MifMarkerType.Hypertext);
             marker.AddChild("MText", "newlink " + dest);
 
 

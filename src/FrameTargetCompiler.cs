@@ -538,7 +538,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 							// create a marker to reference (reference the para ParaLine)
 							MifNode xrefMarker = sibling.Document.CreateNode("Marker");
 							xrefMarker.AquireUnique();
-							xrefMarker.AddChild("MType", 9);
+							xrefMarker.AddChild("MType", (int)MifMarkerType.CrossRef);
 							string identifier = String.Format("_MiniToc{0}", mNextMiniTocId++);
 							xrefMarker.AddChild("MText", identifier + ":xref:marker");
 							MifNode xrefParaLine = sibling.AquireFirstChildByTagName("ParaLine");
@@ -806,7 +806,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			{
 				MifNode xrefMarker = mCurrentStyleChapter.CreateNode("Marker");
 				xrefMarker.AquireUnique();
-				xrefMarker.AddChild("MType", 9);
+				xrefMarker.AddChild("MType", (int)MifMarkerType.CrossRef);
 				string identifier = String.Format("_ListOf{0}", mListOfId++);
 				xrefMarker.AddChild("MText", identifier + ":xref:marker");
 				MifNode xrefParaLine = styleNode.AquireFirstChildByTagName("ParaLine");
@@ -825,7 +825,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			{
 				MifNode xrefMarker = mCurrentStyleChapter.CreateNode("Marker");
 				xrefMarker.AquireUnique();
-				xrefMarker.AddChild("MType", 9);
+				xrefMarker.AddChild("MType", (int)MifMarkerType.CrossRef);
 				string identifier = String.Format("_ListOf{0}", mListOfId++);
 				xrefMarker.AddChild("MText", identifier + ":xref:marker");
 				// For span matches the marker goes just before the font node within the same
