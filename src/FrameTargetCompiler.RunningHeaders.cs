@@ -9,8 +9,8 @@ using TELTATRO.CssKit;
 using TELTATRO.CatapultCompilerKit;
 using TELTATRO.FramePluginKit;
 
-using IXpPathNavigable = System.Xml.XPath.IXPathNavigable;
-using IXpNavigator = System.Xml.XPath.XPathNavigator;
+using IXPathNavigable = System.Xml.XPath.IXPathNavigable;
+using XPathNavigator = System.Xml.XPath.XPathNavigator;
 using XmlXpNavigator = TELTATRO.XmlFormatKit.XmlNavigator;
 
 namespace TELTATRO.CatapultCompilerFrameKit
