@@ -209,7 +209,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			foreach (string strTerm in xikw.Terms)
 			{
 				StringList levels = xikw.GetLevels(strTerm);
-				IndexEntry ie = base.KeywordsFile.AquireEntry(levels);
+				base.KeywordsFile.AquireEntry(levels);
 			}
 
 			// One marker is created per 'K'-separated piece, and each marker receives that piece.
@@ -729,37 +729,36 @@ namespace TELTATRO.CatapultCompilerFrameKit
 			}
 			
 			// process the rows (head first);
-			TableBox innerTableBox1 = tableOuterBox.InnerTable;
-			int numHeadRows = innerTableBox1.HeadRowCount;
+			int numHeadRows = innerTableBox.HeadRowCount;
 			if (numHeadRows > 0)
 			{
 				MifNode tblMif = tbl.AddChild("TblH");
 
 				for (int i = 0; i < numHeadRows; i++)
 				{
-					TableRowBox rb = innerTableBox1.Rows[i];
+					TableRowBox rb = innerTableBox.Rows[i];
 					ProcessTableRow(rb, tblMif);
 				}
 			}
 
 			// process all the rows from the body
-			int numBodyRows = innerTableBox1.Rows.Count - innerTableBox1.HeadRowCount - innerTableBox1.FootRowCount;
+			int numBodyRows = innerTableBox.Rows.Count - innerTableBox.HeadRowCount - innerTableBox.FootRowCount;
 			MifNode tblBody = tbl.AddChild("TblBody");  // add a table body
 			for (int i = numHeadRows; i < numHeadRows + numBodyRows; i++)
 			{
-				TableRowBox rb = innerTableBox1.Rows[i];
+				TableRowBox rb = innerTableBox.Rows[i];
 				ProcessTableRow(rb, tblBody);
 			}
 
 			// process the foot rows (if any)
-			if (innerTableBox1.FootRowCount > 0)
+			if (innerTableBox.FootRowCount > 0)
 			{
 				int numFirstFootRowIndex = numHeadRows + numBodyRows;
 				MifNode tblMif = tbl.AddChild("TblF");
 
-				for (int i = numFirstFootRowIndex; i < numFirstFootRowIndex + innerTableBox1.FootRowCount; i++)
+				for (int i = numFirstFootRowIndex; i < numFirstFootRowIndex + innerTableBox.FootRowCount; i++)
 				{
-					TableRowBox rb = innerTableBox1.Rows[i];
+					TableRowBox rb = innerTableBox.Rows[i];
 					ProcessTableRow(rb, tblMif);
 				}
 			}

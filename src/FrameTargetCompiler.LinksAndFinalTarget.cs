@@ -285,8 +285,6 @@ using ValueType = TELTATRO.MifKit.ValueType;
 
 			if (!String.IsNullOrEmpty (absPath.PlainPath))
 			{
-				string markerText = GetTopicMarkerIdentifier (absPath);
-
 				markerNode.AddChild ("MType", (int) MifMarkerType.Hypertext);
 				markerNode.AddChild ("MTypeName", "Hypertext");
 				// MText holds the absolute URL for now. The node is queued so ResolveLink can

@@ -947,13 +947,6 @@ namespace TELTATRO.CatapultCompilerFrameKit
                         // 10.025 pt becomes 201.
                         points *= 20;
 			
-                        value.Unit = Unit.Inches;
-                        string inches = value.ToString();
-            
-                        // Because GetPointValue uses a rounded "internal magic number" multiplier for the 
-                        // 'inches' unit, we can't convert to pixels or pica from points accurately.
-                        double inchPointValue = value.GetPointValue(100);
-            
                         int twips = Convert.ToInt32(Math.Round(points, MidpointRounding.AwayFromZero));
                         return twips.ToString();
                 }

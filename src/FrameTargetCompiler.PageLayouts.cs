@@ -271,8 +271,6 @@ namespace TELTATRO.CatapultCompilerFrameKit
 
 		protected void ProcessHeaderFooterProxy(IBox box)
 		{
-			_ = box.CachedStyle;
-
 			// The flag is set only for the child walk; CloseParagraph runs after it is cleared.
 			mProcessingHeaderFooter = true;
 			ProcessTopicLayoutChildNodes(box);

@@ -375,7 +375,6 @@ namespace TELTATRO.CatapultCompilerFrameKit
                             // message is logged. A repeated link that has a fragment is skipped.
                             if (alreadyProcessed)
                             {
-                                alreadyProcessed = true;
                                 if (String.IsNullOrEmpty(sourceUrl.Fragment))
                                 {
                                     string message = LocalizedStrings.Get(27, "Topic was included in the Flare TOC more than once. The content will still be exported to the output more than once.");
