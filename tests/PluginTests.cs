@@ -27,7 +27,7 @@ namespace TELTATRO.Tests
         public void BuildThrowsWhenAHostIsMissing(bool frameMaker, bool distiller, int errorID)
         {
             FrameCompilerException e = Assert.Throws<FrameCompilerException>(() =>
-                Build(frameMaker ? JobRunner.HostExe : null, distiller ? JobRunner.HostExe : Path.Combine(Data, "Missing.exe")));
+                Build(frameMaker ? ProjectRunner.HostExe : null, distiller ? ProjectRunner.HostExe : Path.Combine(Data, "Missing.exe")));
             Assert.Equal(errorID, e.ErrorID);
         }
 

@@ -28,8 +28,8 @@ namespace TELTATRO.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            start.EnvironmentVariables["FRAMEMAKER_EXE"] = JobRunner.HostExe;
-            start.EnvironmentVariables["DISTILLER_EXE"] = JobRunner.HostExe;
+            start.EnvironmentVariables["FRAMEMAKER_EXE"] = ProjectRunner.HostExe;
+            start.EnvironmentVariables["DISTILLER_EXE"] = ProjectRunner.HostExe;
             using (Process process = Process.Start(start))
             {
                 Task<string> output = process.StandardOutput.ReadToEndAsync();

@@ -5,11 +5,11 @@ using Xunit;
 
 namespace TELTATRO.Tests
 {
-    /// <summary>Job 7a: lists and auto-numbers, tables and images (tests/data/jobs/jobcontent).</summary>
+    /// <summary>Lists and auto-numbers, tables and images (tests/data/content).</summary>
     [Collection("HostSettings")]
-    public class JobContentTests
+    public class ContentTests
     {
-        static readonly Lazy<JobRunner> sRun = new Lazy<JobRunner>(() => JobRunner.Build("jobcontent", "Content"));
+        static readonly Lazy<ProjectRunner> sRun = new Lazy<ProjectRunner>(() => ProjectRunner.Build("content", "Content"));
 
         /// <summary>The catalog Pgf of a paragraph tag (the catalog comes before the text flow).</summary>
         static string CatalogPgf(string tag)

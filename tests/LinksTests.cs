@@ -6,13 +6,13 @@ using Xunit;
 namespace TELTATRO.Tests
 {
     /// <summary>
-    /// Job 7b: links, cross-references, bookmarks, variables, conditions, Unicode and Asian text,
-    /// pre and help-only controls, built from tests/data/jobs/joblinks (chapters One and Two).
+    /// Links, cross-references, bookmarks, variables, conditions, Unicode and Asian text,
+    /// pre and help-only controls, built from tests/data/links (chapters One and Two).
     /// </summary>
     [Collection("HostSettings")]
-    public class JobLinksTests
+    public class LinksTests
     {
-        private static readonly Lazy<JobRunner> sRun = new Lazy<JobRunner>(() => JobRunner.Build("joblinks", "Links"));
+        private static readonly Lazy<ProjectRunner> sRun = new Lazy<ProjectRunner>(() => ProjectRunner.Build("links", "Links"));
 
         [Fact]
         public void LinksXRefsAndContentComeOutInTheChapters()
@@ -88,7 +88,7 @@ namespace TELTATRO.Tests
         [InlineData("Plain", false)]
         public void ConditionTagsAreKeptOnlyWhenTheTargetPreservesThem(string target, bool preserved)
         {
-            string all = target == "Links" ? sRun.Value.AllChapters() : JobRunner.Build("joblinks", target).AllChapters();
+            string all = target == "Links" ? sRun.Value.AllChapters() : ProjectRunner.Build("links", target).AllChapters();
             Assert.Equal(preserved, all.Contains("<InCondition `DefaultPrint'>"));
             Assert.Contains("Printed only.", all);
             Assert.DoesNotContain("Draft only", all);

@@ -4,20 +4,20 @@ using Xunit;
 namespace TELTATRO.Tests
 {
     /// <summary>
-    /// Page setup and headers/footers (PLAN jobs 3 and 4), built from tests/data/jobs/jobpages:
+    /// Page setup and headers/footers, built from tests/data/pages:
     /// the project's page layout, a TOC entry's layout and numbering, template pages and their
     /// CSS page properties, and the variables of header and footer flows.
     /// </summary>
     [Collection("HostSettings")]
-    public class JobPagesTests
+    public class PagesTests
     {
-        private static readonly Lazy<JobRunner> Bad = new Lazy<JobRunner>(() => JobRunner.Build("jobpages", "Bad"));
-        private static readonly Lazy<JobRunner> Layout = new Lazy<JobRunner>(() => JobRunner.Build("jobpages", "Layout"));
+        private static readonly Lazy<ProjectRunner> Bad = new Lazy<ProjectRunner>(() => ProjectRunner.Build("pages", "Bad"));
+        private static readonly Lazy<ProjectRunner> Layout = new Lazy<ProjectRunner>(() => ProjectRunner.Build("pages", "Layout"));
 
         [Fact]
         public void PageLayoutsTemplatePagesAndNumberingSetUpTheChapters()
         {
-            JobRunner layout = Layout.Value;
+            ProjectRunner layout = Layout.Value;
             string intro = layout.Mif("Intro.fm");
             Assert.Contains("<PageTag `Right'>", intro);
             Assert.DoesNotContain("<PageTag `First'>", intro);
@@ -29,7 +29,7 @@ namespace TELTATRO.Tests
             Assert.Contains("<ShapeRect 108pt 72pt 432pt 648pt>", reference);
             Assert.Contains("<PageNumbering Restart>\n <PageNumStart 5>", layout.Mif("Layout.book"));
 
-            JobRunner template = JobRunner.Build("jobpages", "Template");
+            ProjectRunner template = ProjectRunner.Build("pages", "Template");
             intro = template.Mif("Intro.fm");
             Assert.Contains("<DPageSize 210mm 148mm>\n <DStartPage 3>\n <DPageNumStyle UCRoman>", intro);
             Assert.Contains("<ShapeRect 1in 0.5in 451.276pt 293.528pt>", intro);
@@ -43,7 +43,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void HeaderAndFooterFlowsGetRunningHeadingAndPageNumberVariables()
         {
-            JobRunner run = Layout.Value;
+            ProjectRunner run = Layout.Value;
             string reference = run.Mif("Ref.fm");
             Assert.Contains("<VariableName `Running H/F 1'>\n  <VariableDef `<$paratext[h1]\\>'>", reference);
             Assert.Contains("<VariableName `Running H/F 2'>\n  <VariableDef `Acme manual'>", reference);
@@ -57,7 +57,7 @@ namespace TELTATRO.Tests
         [InlineData("Disabled")]
         public void TheTargetOrProjectPageLayoutWinsOverTemplatePages(string target)
         {
-            string intro = JobRunner.Build("jobpages", target).Mif("Intro.fm");
+            string intro = ProjectRunner.Build("pages", target).Mif("Intro.fm");
             Assert.Contains("<ShapeRect 25.4mm 260.35mm 165.1mm 12.7mm>", intro);
             Assert.DoesNotContain("Cover head", intro);
         }
@@ -94,7 +94,7 @@ namespace TELTATRO.Tests
         [InlineData("GoneLayout", 40014)]
         public void AMissingTemplatePageOrLayoutGivesTheDefaultPages(string target, int errorID)
         {
-            JobRunner run = JobRunner.Build("jobpages", target);
+            ProjectRunner run = ProjectRunner.Build("pages", target);
             Assert.Contains(errorID, run.WarningIds());
             Assert.Contains("<DPageSize 8.5in 11in>", run.Mif("Intro.fm"));
             Assert.Contains("`Welcome'", run.Mif("Intro.fm"));

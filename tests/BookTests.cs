@@ -5,14 +5,14 @@ using Xunit;
 
 namespace TELTATRO.Tests
 {
-    /// <summary>Jobs 1 and 2 of the plan (build a book; output kinds) on tests/data/jobs/jobbook.</summary>
+    /// <summary>Building a book and the output kinds, on tests/data/book.</summary>
     [Collection("HostSettings")]
-    public class JobBookTests
+    public class BookTests
     {
         [Fact]
         public void BookWalksTheTocIntoChaptersAndSkipsBadLinks()
         {
-            var run = JobRunner.Build("jobbook", "Book");
+            var run = ProjectRunner.Build("book", "Book");
             string first = run.Mif("First.fm");
             Assert.True(first.IndexOf("`Alpha head'") < first.IndexOf("`Beta head'"));
             Assert.Contains("<PgfTag `p_Note'>\n  <PgfLineSpacing Proportional>\n  <PgfAlignment Left>\n  <PgfFont\n   <FSize 12pt>\n   <FWeight `Regular'>\n   <FAngle `Italic'>", first);
@@ -36,7 +36,7 @@ namespace TELTATRO.Tests
         [InlineData("Txt", "Out.book")]
         public void OutputKindsReportTheFinalTargetFirst(string target, string finalTarget)
         {
-            var run = JobRunner.Build("jobbook", target);
+            var run = ProjectRunner.Build("book", target);
             Assert.Equal(finalTarget, Path.GetFileName(run.Output.Files[0].ToFileSystemPath()));
             Assert.All(run.Output.Files.Skip(1), f => Assert.EndsWith(".fm", f.ToFileSystemPath()));
             Assert.Equal(target.EndsWith("Pdf"), File.Exists(Path.ChangeExtension(run.Output.Files[0].ToFileSystemPath(), "pdf")));
@@ -45,7 +45,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void MifOutputKeepsMifUnconverted()
         {
-            var run = JobRunner.Build("jobbook", "Mif");
+            var run = ProjectRunner.Build("book", "Mif");
             Assert.StartsWith("<MIFFile 8.00>", run.Mif("Only.mif"));
             Assert.Contains("<FileName `<c\\>Only.mif'>", run.Mif("Mif.mif"));
             Assert.Empty(Directory.GetFiles(run.OutputFolder, "*.fm"));
@@ -55,14 +55,14 @@ namespace TELTATRO.Tests
         [Fact]
         public void MifOutputReportsTheMifBookFirstThenItsChapters()
         {
-            var run = JobRunner.Build("jobbook", "Mif");
+            var run = ProjectRunner.Build("book", "Mif");
             Assert.Equal(new[] { "Mif.mif", "Only.mif" }, run.Output.Files.Select(f => Path.GetFileName(f.ToFileSystemPath())));
         }
 
         [Fact]
         public void TocWithoutUsableTopicsThrows40026()
         {
-            FrameCompilerException e = Assert.Throws<FrameCompilerException>(() => JobRunner.Build("jobbook", "Empty"));
+            FrameCompilerException e = Assert.Throws<FrameCompilerException>(() => ProjectRunner.Build("book", "Empty"));
             Assert.Equal(40026, e.ErrorID);
         }
     }

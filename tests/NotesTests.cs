@@ -7,11 +7,11 @@ using Xunit;
 
 namespace TELTATRO.Tests
 {
-    /// <summary>Jobs 6, 8 and 9: notes, viewing the output, the language check (tests/data/jobs/jobnotes).</summary>
+    /// <summary>Notes, viewing the output, the language check (tests/data/notes).</summary>
     [Collection("HostSettings")]
-    public class JobNotesTests
+    public class NotesTests
     {
-        static readonly Lazy<JobRunner> sRun = new Lazy<JobRunner>(() => JobRunner.Build("jobnotes", "Notes"));
+        static readonly Lazy<ProjectRunner> sRun = new Lazy<ProjectRunner>(() => ProjectRunner.Build("notes", "Notes"));
 
         /// <summary>Asserts that the parts occur in the text in this order.</summary>
         static void AssertOrder(string text, params string[] parts)
@@ -44,7 +44,7 @@ namespace TELTATRO.Tests
         [InlineData("Remove", "`ExpHead'", "` end.'", "`DropHead'", "`PopHead'", "` end.'")]
         public void ExpandingTextAndPopupsFollowTheTarget(string target, params string[] order)
         {
-            string mif = target == "Notes" ? sRun.Value.Mif("B.fm") : JobRunner.Build("jobnotes", target).Mif("B.fm");
+            string mif = target == "Notes" ? sRun.Value.Mif("B.fm") : ProjectRunner.Build("notes", target).Mif("B.fm");
             AssertOrder(mif, order);
             Assert.Equal(target == "Notes", mif.Contains("<FNote"));
             Assert.Equal(target != "Remove", mif.Contains("PopBody"));
@@ -81,7 +81,7 @@ namespace TELTATRO.Tests
         [InlineData("Notes", false)]
         public void UnsupportedLanguageIsWarned(string target, bool warned)
         {
-            JobRunner run = target == "Notes" ? sRun.Value : JobRunner.Build("jobnotes", target);
+            ProjectRunner run = target == "Notes" ? sRun.Value : ProjectRunner.Build("notes", target);
             Assert.Equal(warned, run.WarningIds().Contains(100001));
         }
     }

@@ -8,11 +8,11 @@ using Xunit;
 namespace TELTATRO.Tests
 {
     /// <summary>
-    /// Job 5, generated lists: TOC, index, glossary, concepts, relationships, mini-TOC and list-of
-    /// proxies, the target's generated proxies and ComputeToc (tests/data/jobs/joblists).
+    /// Generated lists: TOC, index, glossary, concepts, relationships, mini-TOC and list-of
+    /// proxies, the target's generated proxies and ComputeToc (tests/data/lists).
     /// </summary>
     [Collection("HostSettings")]
-    public class JobListsTests
+    public class ListsTests
     {
         /// <summary>The paragraph tags, strings and cross-reference sources of the body flow, joined by '|'.</summary>
         static string Flow(string mif)
@@ -25,7 +25,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void Proxies_AreFilledWithTheirLists()
         {
-            JobRunner run = JobRunner.Build("joblists", "Proxies");
+            ProjectRunner run = ProjectRunner.Build("lists", "Proxies");
             string book = run.Mif("Proxies.book");
             Assert.Matches(@"Contents\.fm'>(\s*<[^>]*>)*\s*<DeriveType TOC>(\s*<[^>]*>)*\s*<DeriveTag `h2'>", book);
             Assert.Contains("<DeriveType IDX>", book);
@@ -52,7 +52,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void GeneratedProxies_AndComputeToc()
         {
-            JobRunner run = JobRunner.Build("joblists", "Generated");
+            ProjectRunner run = ProjectRunner.Build("lists", "Generated");
             Assert.Equal(new[] { "Contents", "Dogs", "Cats", "Glossary", "Index" },
                 Regex.Matches(run.Mif("Generated.book"), @"<FileName `<c\\>(\w+)\.fm'>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Contains("<DeriveType TOC>", run.Mif("Generated.book"));
@@ -68,7 +68,7 @@ namespace TELTATRO.Tests
         [Fact]
         public void GlossaryDefinitionLinkedOutsideTheToc_IsKeptAndWarned()
         {
-            JobRunner run = JobRunner.Build("joblists", "Generated");
+            ProjectRunner run = ProjectRunner.Build("lists", "Generated");
             Assert.Contains("GlossaryPageTerm|Axolotl|GlossaryPageDefinition|#:xref:marker|", Flow(run.Mif("Glossary.fm")));
             Assert.Contains(run.Context.Warnings, w => w.ErrorID == 40035 && w.File.EndsWith("Edge.htm"));
         }
@@ -82,13 +82,13 @@ namespace TELTATRO.Tests
         [InlineData(100012)] // link to a term that is not a keyword
         public void ProxyMisuse_IsWarned(int errorId)
         {
-            Assert.Contains(errorId, JobRunner.Build("joblists", "Edge").WarningIds());
+            Assert.Contains(errorId, ProjectRunner.Build("lists", "Edge").WarningIds());
         }
 
         [Fact]
         public void GlossaryHeadings_CanBeTurnedOff()
         {
-            string edge = Flow(JobRunner.Build("joblists", "Edge").Mif("Edge.fm"));
+            string edge = Flow(ProjectRunner.Build("lists", "Edge").Mif("Edge.fm"));
             Assert.Contains("|GlossaryPageTerm|Beagle|GlossaryPageDefinition|#:xref:marker||GlossaryPageTerm|bulldog", edge);
             Assert.DoesNotContain("GlossaryPageHeading|", edge);
         }

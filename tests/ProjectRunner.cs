@@ -8,11 +8,11 @@ using TELTATRO.CoreKit;
 namespace TELTATRO.Tests
 {
     /// <summary>
-    /// Builds a target of a project under tests/data/jobs/ as the example does: the project is
+    /// Builds a target of a project under tests/data/ as the example does: the project is
     /// copied to a fresh folder, both host settings point at the stand-in host, and the output
     /// MIF is read back as text.
     /// </summary>
-    public class JobRunner
+    public class ProjectRunner
     {
         public static readonly string HostExe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "..", "..", "..", "..", "stubs", "host", "bin", "Debug", "net48", "FrameHost.exe"));
@@ -22,18 +22,18 @@ namespace TELTATRO.Tests
         public CatapultTargetOutputFile Output { get; private set; }
         public string OutputFolder { get; private set; }
 
-        /// <summary>Copies tests/data/jobs/<paramref name="project"/> and builds <paramref name="target"/>.</summary>
-        public static JobRunner Build(string project, string target, string distillerExe = null)
+        /// <summary>Copies tests/data/<paramref name="project"/> and builds <paramref name="target"/>.</summary>
+        public static ProjectRunner Build(string project, string target, string distillerExe = null)
         {
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "jobs", project);
-            string folder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", project);
+            string folder = Path.Combine(Path.GetTempPath(), "project-" + Guid.NewGuid().ToString("N"));
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
                 string copy = Path.Combine(folder, file.Substring(source.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            JobRunner run = new JobRunner();
+            ProjectRunner run = new ProjectRunner();
             string oldFrameMaker = Environment.GetEnvironmentVariable("FRAMEMAKER_EXE");
             string oldDistiller = Environment.GetEnvironmentVariable("DISTILLER_EXE");
             Environment.SetEnvironmentVariable("FRAMEMAKER_EXE", HostExe);
