@@ -845,12 +845,12 @@ using ValueType = TELTATRO.MifKit.ValueType;
 				box.SourceElement.OwnerDocument,
 				footnotePosition
 				);
-			XmlNode pNewNode = box.SourceElement.CloneNode (true);
+			XmlNode clone = box.SourceElement.CloneNode (true);
 
 			// Conditions are applied to a clone, so the source element is left unchanged.
-			base.ConditionApplyer.ApplyConditions (pNewNode);
+			base.ConditionApplyer.ApplyConditions (clone);
 
-			footnoteBlockNode.InnerXml = noteNumberNode.OuterXml + pNewNode.InnerXml;
+			footnoteBlockNode.InnerXml = noteNumberNode.OuterXml + clone.InnerXml;
 			BoxLayout layout = null;
 			IBox fnBlock = ConvertXmlToIBox (footnoteBlockNode.OuterXml, false, ref layout);
 

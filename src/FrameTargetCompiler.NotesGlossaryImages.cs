@@ -596,16 +596,16 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				}
 
 				// Add PGF tag.
-				MifNode pgfTag1 =
+				MifNode termPgfTag =
 					this.mGlossaryChapter.CreateNode("PgfTag", mGlossaryTermClass,
 					ValueType.PgfTag);
-				para.InsertChild(1, pgfTag1);
+				para.InsertChild(1, termPgfTag);
 
 				// Go to paraline.
-				MifNode paraLine1 = para.AquireLastChildByTagName("ParaLine");
+				MifNode termParaLine = para.AquireLastChildByTagName("ParaLine");
 
 				// Add term.
-				paraLine1.AppendString(term);
+				termParaLine.AppendString(term);
 
 				// Insert a new paragraph
 				pos = para.ComputeChildIndex();
@@ -615,18 +615,18 @@ namespace TELTATRO.CatapultCompilerFrameKit
 				currentFlow.InsertChild(pos + 1, para);
 
 				// Add PGF tag for definition.
-				MifNode pgfTag2 =
+				MifNode definitionPgfTag =
 					this.mGlossaryChapter.CreateNode("PgfTag", mGlossaryDefinitionClass,
 					ValueType.PgfTag);
-				para.InsertChild(1, pgfTag2);
+				para.InsertChild(1, definitionPgfTag);
 
 				// Go to next empty paragraph line.
-				MifNode paraLine2 = para.AquireLastChildByTagName("ParaLine");
+				MifNode definitionParaLine = para.AquireLastChildByTagName("ParaLine");
 
 				// Add definition (term).
 				if (string.IsNullOrEmpty(defLink))
 				{
-					paraLine2.AppendString(FixWhitespace(defInner));
+					definitionParaLine.AppendString(FixWhitespace(defInner));
 					ExecContext.ThrowOnAborted();
 					IncProgress2(1);
 				}
@@ -636,9 +636,9 @@ namespace TELTATRO.CatapultCompilerFrameKit
 					url = this.MergedGlossaryFile.ResolveLocalLink(defLink, false);
 					if (!IncludeInBuild(url))
 					{
-						string msg2 = string.Format(LocalizedStrings.Get(2, "Excluded from output:{0}."),
+						string message = string.Format(LocalizedStrings.Get(2, "Excluded from output:{0}."),
 							this.IsCloudBuild ? defLink : url.ToString());
-						LogLine(msg2);
+						LogLine(message);
 						ExecContext.ThrowOnAborted();
 						IncProgress2(1);
 					}
@@ -656,7 +656,7 @@ namespace TELTATRO.CatapultCompilerFrameKit
 						if (xRefFormat == null)
 							xRefFormat = CreateGlossaryXrefFormat();
 
-						MifNode xref = paraLine2.AddChild("XRef");
+						MifNode xref = definitionParaLine.AddChild("XRef");
 
 						// Add a marker with the same identifier originally used to prefix the topic mif. This marker will bring us to the topic start, which is
 						// where we want the xref to jump to.

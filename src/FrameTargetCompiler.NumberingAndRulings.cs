@@ -91,12 +91,12 @@ namespace TELTATRO.CatapultCompilerFrameKit
                 /// The first prefix names the source attributes and the page-number tags ("Volume",
                 /// "Chapter"). The second names the compute-method tag ("Vol", "Chapter").
                 /// </summary>
-                protected void ProcessTocAutoNumberingType(string prefix, string prefix2)
+                protected void ProcessTocAutoNumberingType(string prefix, string computeMethodPrefix)
                 {
                         string attName = String.Format("{0}NumberReset", prefix); 
                         string numReset = XmlNodeWrapper.GetAttributeString(mCurrentTocNode, attName, null, true, null, true); 
                         MifNode docCat = mCurrentChapter.AquireDocumentCatalog();
-                        attName = String.Format("{0}NumComputeMethod", prefix2); 
+                        attName = String.Format("{0}NumComputeMethod", computeMethodPrefix); 
                         // Values go to both the book component and the chapter's document catalog
                         // so that the two agree. A missing or unknown reset value means continue
                         // numbering.
